@@ -1,18 +1,16 @@
-using Configuration;
 using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using System.Drawing;
+using System.Reflection;
 
 
 
 using WealthLab;
-using WealthLab.Backtest;
 using WealthLab.Indicators;
 using WealthLab.ChartControl;
 
-using ControlLibrary;
 using Fidelity.Components;
 
 using PreEmptive.Attributes;

@@ -9,9 +9,6 @@ using System.Security;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using WealthLab;
-using WealthLab.ChartLayers;
-using WealthLab.Data;
-using WealthLab.DockSkin;
 using WealthLab.Indicators;
 
 using WealthLabPro.Properties;
@@ -19,12 +16,8 @@ using WealthLabPro.Properties;
 
 using log4net;
 
-using WealthLab.Communications;
-using WealthLab.TradeSim;
-using WealthLab.Backtest;
 using System.Net;
 using System.Diagnostics.CodeAnalysis;
-using WealthLab.WLHost;
 
 using PreEmptive.Attributes;
 

@@ -8,9 +8,6 @@ namespace WealthLabPro
 {
 	public partial class MainForm : Form, IItemTracker<ChartForm>, IItemTracker<QuotesForm>, IConnectionStatus, INotifier
 	{
-		public delegate void OrdersUpdatedCallback();
-		private delegate void OpenOrderManagerCallback();
-		private delegate void OpenStrategyRankingCallback();
 		/// <summary>
 		/// Starts true for the whole process and is shared by every instance.
 		/// </summary>
@@ -29,8 +26,6 @@ namespace WealthLabPro
 		/// </summary>
 		private static TamperDetection _tamperDetection = new TamperDetection(MainForm.Tampered);
 		private delegate void PrintDebugCallback(string message);
-		private delegate void PrintStatusCallback(string message);
-		private delegate void ShowLoggedInStateCallback(bool loggedIn);
 		private static int _temperFi = 0;
 		private static int _shutDown = 0;
 		private delegate void StreamingConnectedCallback(bool reconnect);

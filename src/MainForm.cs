@@ -599,6 +599,12 @@ namespace WealthLabPro
             this.Invoke(d, new object[] { message });
         }
 
+        public void PrintDebug(string message)
+        {
+            PrintDebugCallback d = new PrintDebugCallback(PrintDebugSafe);
+            this.Invoke(d, new object[] { message });
+        }
+
         public ChartForm ActiveChartWindow
         {
             get

@@ -1,0 +1,62 @@
+using System;
+using System.Windows.Forms;
+using WealthLab;
+
+namespace WealthLabPro
+{
+    /// <summary>
+    /// Handlers of the controls that the other pieces create but do not handle.
+    /// </summary>
+    public partial class MainForm
+    {
+        private static void Tampered()
+        {
+            Environment.Exit(1);
+        }
+
+        private void btnDataWindow_Click(object sender, EventArgs e)
+        {
+            if (DataWindowForm.Instance != null)
+                DataWindowForm.Instance.Close();
+            else
+                new DataWindowForm().Show(this);
+            btnDataWindow.Checked = DataWindowForm.Instance != null;
+            mniDataWindow.Checked = btnDataWindow.Checked;
+        }
+
+        private void mniIndexManager_Click(object sender, EventArgs e)
+        {
+            CreateIndexManager();
+        }
+
+        private void mniWealthSignals_Click(object sender, EventArgs e)
+        {
+            if (WealthSignalsForm.Instance != null)
+            {
+                WealthSignalsForm.Instance.MyMainForm.BringToFront();
+                WealthSignalsForm.Instance.BringToFront();
+                return;
+            }
+            WealthSignalsForm form = new WealthSignalsForm();
+            form.MdiParent = this;
+            form.Show();
+        }
+
+        private void mniNewCombinationStrategy_Click(object sender, EventArgs e)
+        {
+            Strategy s = new Strategy();
+            s.StrategyType = StrategyType.ChartScript;
+            OpenStrategyWindow(s);
+        }
+
+        private void mniStorePreferredValues_Click(object sender, EventArgs e)
+        {
+            IWealthScriptProvider form = ActiveMdiChild as IWealthScriptProvider;
+            if (form == null || form.Strategy == null || form.WealthScript == null)
+                return;
+            MainModule.Instance.Strategies.SaveParameterValues(form.Strategy, form.WealthScript);
+            form.ParametersNeedSave = false;
+            BuildParameterSliders();
+        }
+    }
+}
