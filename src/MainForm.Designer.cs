@@ -244,7 +244,7 @@ namespace WealthLabPro
                 statusStreamingSymbolsOn = Sl("Symbols On", statusStreamingSymbolsOn_Click) });
             stlblHolder.Spring = true;
             statusSofwareDownload.Visible = statusDownloadProgressBar.Visible = false;
-            statusStreamingSymbolsOn.Visible = false;
+            statusStreamingSymbolsOn.Visible = statusStreamingSymbolsOff.Visible = false;
 
             // Data panel: data sets strip, then the tree over the settings.
             toolbarDataSets = Bar(DockStyle.Top,
