@@ -59,6 +59,13 @@ namespace WealthLabPro.Tests
             typeof(MainModule).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(MainForm).GetField("_firstWindow", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
             typeof(MainForm).GetField("_mainFormCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            // a new process has no single-instance windows left over
+            foreach (Type type in typeof(MainForm).Assembly.GetTypes().Where(t => typeof(Form).IsAssignableFrom(t)))
+            {
+                PropertyInfo instance = type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
+                if (instance != null && instance.CanWrite)
+                    instance.SetValue(null, null);
+            }
             Dialogs.Clear();
             Answer = DialogResult.OK;
             MainForm form = new MainForm();

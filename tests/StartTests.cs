@@ -77,5 +77,15 @@ namespace WealthLabPro.Tests
             Assert.AreNotEqual(first.Left, second.Left);
             Assert.AreNotEqual(first.Top, second.Top);
         }
+    
+        [Test]
+        public void ExitClosesTheProgram()
+        {
+            MainForm form = Harness.Start();
+            form.CreateChartWindow(false);
+            Harness.Click(form, "mniExit");
+            Assert.IsTrue(form.IsDisposed);
+            Assert.AreEqual(0, Application.OpenForms.Count);
+        }
     }
 }
