@@ -1,17 +1,18 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using WealthLab;
 
 namespace WealthLabPro
 {
+    /// <summary>The trade types the current account may use for each action.</summary>
     public class WealthSignalsForm : ListForm
     {
         public WealthSignalsForm()
-            : base("WealthSignalsForm", "WealthSignalsForm", "Item")
+            : base("WealthSignalsForm", "WealthSignals", "Action", "Trade Types")
         {
-            Name = "WealthSignalsForm";
             Instance = this;
+            PopulateTradeTypes();
         }
 
         public static WealthSignalsForm Instance { get; private set; }
@@ -21,6 +22,14 @@ namespace WealthLabPro
             Instance = null;
             base.OnFormClosed(e);
         }
-        public void PopulateTradeTypes() { }
+
+        public void PopulateTradeTypes()
+        {
+            string number = MainModule.Instance.DefaultAccountNumber;
+            BrokerProvider broker = MainModule.Instance.BrokerProvider;
+            Account account = broker == null ? null : broker.Accounts.FirstOrDefault(a => a.AccountNumber == number);
+            Text = "WealthSignals" + (account == null ? "" : " - " + number);
+            SetRows(account == null ? new string[0][] : account.TradeTypes.Select(t => new[] { t.Key, string.Join(", ", t.Value) }));
+        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using WealthLabPro;
 
 namespace WealthLab
 {
@@ -10,6 +12,13 @@ namespace WealthLab
     public class Account
     {
         public string AccountNumber { get; set; }
+        public double Cash { get; set; }
+
+        /// <summary>The account trade types ("Cash", "Margin", ...) offered for each action.</summary>
+        public Dictionary<string, string[]> TradeTypes { get; } = new Dictionary<string, string[]>();
+
+        /// <summary>Shares held per symbol; short positions are negative.</summary>
+        public Dictionary<string, int> Positions { get; } = new Dictionary<string, int>();
     }
 
     public class Alert
@@ -25,6 +34,7 @@ namespace WealthLab
         public string Route { get; set; }
         public string TIF { get; set; }
         public string AccountTradeType { get; set; }
+        public string Status { get; set; }
     }
 
     public class Quote
@@ -36,10 +46,50 @@ namespace WealthLab
         public DateTime TimeStamp { get; set; }
     }
 
+    /// <summary>The order book: staged orders wait, placed ones go to the broker.</summary>
     public class TradeManager
     {
-        public int OrderCount { get { return 0; } }
-        public int ActiveOrderCount { get { return 0; } }
-        public void AddAlert(Alert alert, bool place, bool autoTrade) { }
+        private const string Staged = "Staged";
+
+        public List<Alert> Alerts { get; } = new List<Alert>();
+
+        public int OrderCount
+        {
+            get { return Alerts.Count; }
+        }
+
+        public int ActiveOrderCount
+        {
+            get { return Alerts.Count(a => a.Status == Staged); }
+        }
+
+        public void AddAlert(Alert alert, bool place, bool autoTrade)
+        {
+            alert.Status = Staged;
+            Alerts.Add(alert);
+            if (place)
+                alert.Status = Place(alert);
+            foreach (MainForm form in MainModule.MainForms)
+                form.OrdersUpdated();
+            if (OrdersAlertsForm.Instance != null)
+                OrdersAlertsForm.Instance.RefreshList();
+            if (AccountsPositionsForm.Instance != null)
+                AccountsPositionsForm.Instance.RefreshList();
+        }
+
+        private static string Place(Alert alert)
+        {
+            BrokerProvider broker = MainModule.Instance.BrokerProvider;
+            if (broker == null)
+                return "Rejected: not signed in";
+            try
+            {
+                return "Filled at " + broker.PlaceOrder(alert).ToString("N2");
+            }
+            catch (Exception exc)
+            {
+                return "Rejected: " + exc.Message;
+            }
+        }
     }
 }
