@@ -12,6 +12,7 @@ namespace WealthLabPro
         public OrdersAlertsForm()
             : base("OrdersAlertsForm", "Orders & Alerts", "Date", "Account", "Action", "Shares", "Symbol", "Order", "Price", "Route", "TIF", "Status")
         {
+            Width = 1020;
             Instance = this;
             RefreshList();
         }

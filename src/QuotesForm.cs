@@ -24,6 +24,7 @@ namespace WealthLabPro
             {
                 AddSymbol(_txtSymbol.Text.Trim());
                 _txtSymbol.Clear();
+                _txtSymbol.Focus();
             };
             AcceptButton = _btnAdd;
             FlowLayoutPanel bar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };

@@ -1,6 +1,5 @@
-// Stand-in for the sign-in service (WealthLab.AuthenticationProvider): there is no server here. A plain
-// dialog signs in any non-empty user name; it checks no licence and makes no key. There is no upgrade
-// server either, so no upgrade is ever found and the download events are never raised.
+// Stand-in for the sign-in service (WealthLab.AuthenticationProvider): no server here. A plain dialog signs
+// in any non-empty user name; no licence check, no key. No upgrade server: no upgrade is ever found.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -27,7 +26,6 @@ namespace WealthLab
         public bool LoginButtonVisible { get { return true; } }
         public bool SupportsSoftwareUpgrade { get { return true; } }
 
-        /// <summary>Asks a user name and password; OK with a user name signs in.</summary>
         public bool Authenticate()
         {
             using (Form dlg = new Form())

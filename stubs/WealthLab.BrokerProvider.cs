@@ -1,6 +1,5 @@
-// Stand-in for the broker (WealthLab.BrokerProvider): a paper broker in memory. Its accounts, routes,
-// order types and time-in-force values are read from Accounts.txt beside the program; orders fill at
-// the symbol's last close in the local bars.
+// Stand-in for the broker (WealthLab.BrokerProvider): a paper broker in memory. Accounts, routes, order
+// types and TIFs come from Accounts.txt beside the program; orders fill at the last close of the local bars.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

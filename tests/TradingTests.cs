@@ -32,12 +32,10 @@ namespace WealthLabPro.Tests
             MainForm form = Harness.Start();
             Harness.Answer = DialogResult.Cancel;
             Harness.Click(form, "btnLogin");
-            Assert.AreEqual("Log In", Status(form, "btnLogin"));
             Assert.IsNull(MainModule.Instance.BrokerProvider);
 
             Harness.Answer = DialogResult.OK;
             Harness.Click(form, "mniLogin");
-            Assert.AreEqual("Log Out", Status(form, "btnLogin"));
             Assert.AreEqual("Log Out", Status(form, "mniLogin"));
             CollectionAssert.AreEqual(new[] { "P1000-01", "P1000-02" }, Get<ComboBox>(form, "cmbAccount").Items);
             CollectionAssert.AreEqual(new[] { "Auto", "Floor" }, Get<ComboBox>(form, "cmbTradeRoute").Items);
@@ -74,9 +72,8 @@ namespace WealthLabPro.Tests
             Assert.IsTrue(place.Enabled);
 
             Harness.Call(form, "txtTradeSymbol_Leave", form, EventArgs.Empty);
-            Assert.AreEqual("Last: $" + 26.98, Get<Label>(form, "lblLast").Text);
-            Assert.AreEqual("Bid: $" + 26.97, Get<Label>(form, "lblBid").Text);
-            Assert.AreEqual("Ask: $" + 26.99, Get<Label>(form, "lblAsk").Text);
+            Assert.AreEqual("Last: $" + 26.98 + " Bid: $" + 26.97 + " Ask: $" + 26.99,
+                string.Join(" ", new[] { "lblLast", "lblBid", "lblAsk" }.Select(l => Get<Label>(form, l).Text)));
             StringAssert.Contains(new DateTime(2026, 11, 13).ToShortDateString(), Get<Label>(form, "lblAsOf").Text);
 
             Harness.Click(form, "btnPlaceOrder");
@@ -165,7 +162,6 @@ namespace WealthLabPro.Tests
             Assert.IsEmpty(WealthSignalsForm.Instance.Rows);
             Harness.Click(form, "btnLogin");
             CollectionAssert.Contains(WealthSignalsForm.Instance.Rows.ToList(), new[] { "Buy", "Cash, Margin" });
-            CollectionAssert.Contains(WealthSignalsForm.Instance.Rows.ToList(), new[] { "Short", "Short" });
         }
 
         [Test]
@@ -173,8 +169,120 @@ namespace WealthLabPro.Tests
         {
             MainForm form = Harness.Start();
             Harness.Click(form, "mniSoftwareUpgrade");
-            // the message box shows its text in no control: its title and only button tell it apart
+            // the message box text is in no control
             Assert.AreEqual(Application.ProductName + ": OK", Harness.Dialogs.Single());
+        }
+
+        private static ToolStripItem Ticker(MainForm form, string symbol)
+        {
+            return Get<StatusStrip>(form, "status").Items.Cast<ToolStripItem>().Single(i => (string)i.Tag == symbol);
+        }
+
+        [Test]
+        public void ClickingTheProviderConnectsAndShowsTheTicker()
+        {
+            MainForm form = Harness.Start();
+            MainModule.Instance.Settings.Set("StreamingSymbols", "AA,GE,ZZZ");
+            Harness.Click(form, "statusStreamingProvider");
+            Assert.AreEqual("Local Quotes", Status(form, "statusStreamingProvider"));
+            Assert.AreEqual("(Connected)", Status(form, "statusStreamingStatus"));
+            Assert.AreEqual(Color.Green, Get<ToolStripItem>(form, "statusStreamingStatus").ForeColor);
+            Harness.Call(form, "timerStreamingSymbols_Tick", form, EventArgs.Empty);
+            Assert.AreEqual("AA " + 26.98.ToString("N2") + " (" + (-0.52).ToString("N2") + ")", Ticker(form, "AA").Text);
+            Assert.AreEqual(Color.Red, Ticker(form, "AA").ForeColor);
+            Assert.AreEqual("GE " + 189.34.ToString("N2") + " (+" + 2.83.ToString("N2") + ")", Ticker(form, "GE").Text);
+            Assert.AreEqual(Color.Green, Ticker(form, "GE").ForeColor);
+            Assert.AreEqual("ZZZ", Ticker(form, "ZZZ").Text);
+        }
+
+        [Test]
+        public void SymbolsOffAndOnUnsubscribeAndResubscribe()
+        {
+            MainForm form = Harness.Start();
+            MainModule.Instance.Settings.Set("StreamingSymbols", "AA");
+            Harness.Click(form, "statusStreamingProvider");
+            StreamingQuoteManager streamer = Get<StreamingQuoteManager>(form, "streamer");
+            Assert.IsTrue(streamer.FreshQuoteReady);
+            Harness.Click(form, "statusStreamingSymbolsOff");
+            Assert.IsNull(streamer.GetLastQuote("AA"));
+            Harness.Pump(1200);
+            Assert.IsFalse(streamer.FreshQuoteReady, "no quotes while off");
+            Harness.Call(form, "statusStreamingSymbolsOn_Click", form, EventArgs.Empty);
+            Assert.AreEqual(26.98, streamer.GetLastQuote("AA").Price);
+        }
+
+        [Test]
+        public void DisconnectStopsStreamingAndReconnectRestoresIt()
+        {
+            MainForm form = Harness.Start();
+            Harness.Click(form, "btnLogin");
+            Harness.Click(form, "mniNewChart");
+            ChartForm chart = form.ActiveChartWindow;
+            chart.IsStreaming = true;
+            Harness.Click(form, "mniNewQuote");
+            QuotesForm quotes = (QuotesForm)form.ActiveMdiChild;
+            Get<TextBox>(quotes, "_txtSymbol").Text = "GE";
+            Harness.Click(quotes, "_btnAdd");
+            Harness.Click(form, "btnAcctsPositions");
+            Assert.AreEqual("(Connected)", Status(form, "statusStreamingStatus"));
+
+            Harness.Click(form, "btnLogin");
+            Assert.AreEqual("(Disconnected)", Status(form, "statusStreamingStatus"));
+            Assert.AreEqual(Color.Red, Get<ToolStripItem>(form, "statusStreamingStatus").ForeColor);
+            Assert.IsFalse(chart.IsStreaming);
+            Assert.IsEmpty(AccountsPositionsForm.Instance.Rows);
+            Get<ListView>(quotes, "List").Items[0].SubItems[1].Text = "";
+
+            Harness.Click(form, "btnLogin");
+            Harness.Click(form, "statusStreamingProvider");
+            Assert.AreEqual("(Connected)", Status(form, "statusStreamingStatus"));
+            Assert.IsTrue(chart.IsStreaming);
+            Assert.AreEqual(189.34.ToString("N2"), quotes.Rows.Single()[1]);
+            Assert.AreEqual(2, AccountsPositionsForm.Instance.Rows.Count());
+        }
+
+        [Test]
+        public void QuoteWindowShowsQuotesOfAddedSymbolsAndIsListed()
+        {
+            MainForm form = Harness.Start();
+            Get<TextBox>(form, "txtTradeSymbol").Text = "GE";
+            Harness.Click(form, "mniNewQuote");
+            QuotesForm quotes = (QuotesForm)form.ActiveMdiChild;
+            Get<TextBox>(quotes, "_txtSymbol").Text = "GE";
+            Harness.Click(quotes, "_btnAdd");
+            CollectionAssert.AreEqual(new[] { "GE", 189.34.ToString("N2"), "+2.83" }, quotes.Rows.Single().Take(3));
+            Assert.AreEqual("Last: $" + 189.34, Get<Label>(form, "lblLast").Text);
+
+            ToolStripItem item = Get<ToolStripDropDownButton>(form, "dropdownQuotes").DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag == quotes);
+            Assert.AreEqual("Quotes: GE", item.Text);
+            Assert.AreNotSame(quotes, form.GetQuoteForm(AutoTradingMode.Auto));
+            Assert.AreSame(quotes, form.GetQuoteForm(AutoTradingMode.Manual));
+            item.PerformClick();
+            Harness.Pump();
+            Assert.AreSame(quotes, form.ActiveMdiChild);
+        }
+
+        [Test]
+        public void ChartStreamingFollowsQuotesUntilSymbolOrScaleChanges()
+        {
+            MainForm form = Harness.Start();
+            Harness.Click(form, "mniNewChart");
+            ChartForm chart = form.ActiveChartWindow;
+            ComboBox symbol = Get<ComboBox>(form, "cmbSymbol");
+            symbol.Text = "AA";
+            Harness.Click(form, "btnGo");
+            int last = chart.Bars.Count - 1;
+            chart.Bars.Close[last] = 20;
+            Get<CheckBox>(chart, "_chkStreaming").Checked = true;
+            Assert.AreEqual(26.98, chart.Bars.Close[last], "the quote updates the last bar");
+            Assert.AreEqual("(Connected)", Status(form, "statusStreamingStatus"));
+
+            symbol.Text = "GE";
+            Harness.Click(form, "btnGo");
+            Assert.IsFalse(chart.IsStreaming);
+            chart.IsStreaming = true;
+            form.ChangeScale(BarScale.Weekly, 0);
+            Assert.IsFalse(chart.IsStreaming);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace WealthLab
 
         public event Action<LegacyQuote> QuoteReceived;
 
-        /// <summary>Told of the connection when a subscription has to connect the provider.</summary>
+        /// <summary>Told of the connection a subscription makes.</summary>
         public IConnectionStatus ConnectionStatus { get; set; }
 
         public StreamingDataProvider Provider
