@@ -27,8 +27,7 @@ namespace WealthLabPro
             if (IgnoreCalls)
                 return;
             _types.Items.Clear();
-            BrokerProvider broker = MainModule.Instance.BrokerProvider;
-            Account acct = broker == null ? null : broker.Accounts.FirstOrDefault(a => a.AccountNumber == account);
+            Account acct = MainModule.Instance.BrokerProvider.Accounts.FirstOrDefault(a => a.AccountNumber == account);
             string[] types;
             if (acct != null && acct.TradeTypes.TryGetValue(action, out types))
                 _types.Items.AddRange(types);

@@ -20,8 +20,7 @@ namespace WealthLabPro
 
         public void RefreshList()
         {
-            BrokerProvider broker = MainModule.Instance.BrokerProvider;
-            SetRows(broker == null ? new string[0][] : broker.Accounts.SelectMany(a =>
+            SetRows(!MainModule.Instance.IsAuthenticated ? new string[0][] : MainModule.Instance.BrokerProvider.Accounts.SelectMany(a =>
                 new[] { new[] { a.AccountNumber, a.Cash.ToString("N2"), "", "" } }
                 .Concat(a.Positions.Select(p => new[] { a.AccountNumber, "", p.Key, p.Value.ToString() }))));
         }

@@ -317,7 +317,7 @@ namespace WealthLabPro
             pnlTrade.BorderStyle = BorderStyle.FixedSingle;
             pnlTrade.Controls.AddRange(new Control[] {
                 lblTradeAcct = Lbl("Account", 6, 3, 90),
-                cmbAccount = Cmb(6, 90, enablePlaceButtons),
+                cmbAccount = Cmb(6, 90, cmbAccount_SelectedIndexChanged),
                 lblAcctType = Lbl("Type", 102, 3, 110),
                 accountTypeSelector1 = Ctl(new AccountTypeSelector(), null, 102, 19, 110, 22),
                 lblTradeSymbol = Lbl("Symbol", 218, 3, 70),

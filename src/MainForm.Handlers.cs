@@ -24,6 +24,12 @@ namespace WealthLabPro
             mniDataWindow.Checked = btnDataWindow.Checked;
         }
 
+        private void cmbAccount_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
+            enablePlaceButtons(sender, e);
+        }
+
         private void mniIndexManager_Click(object sender, EventArgs e)
         {
             CreateIndexManager();

@@ -18,7 +18,6 @@ namespace WealthLabPro
     public class MainModule
     {
         private static MainModule _instance;
-        private readonly BrokerProvider _broker;
 
         public static MainModule Instance
         {
@@ -38,7 +37,7 @@ namespace WealthLabPro
             Executor = new StrategyExecutor();
             DataRange = new DataRange(0);
             AuthProvider = new AuthenticationProvider();
-            _broker = new BrokerProvider(DataSources);
+            BrokerProvider = new BrokerProvider(DataSources);
             TradeManager = new TradeManager();
             StreamingProvider = new StreamingDataProvider(DataSources);
         }
@@ -75,11 +74,7 @@ namespace WealthLabPro
         public TradeManager TradeManager { get; private set; }
         public StreamingDataProvider StreamingProvider { get; private set; }
 
-        /// <summary>The broker is there only while the user is signed in.</summary>
-        public BrokerProvider BrokerProvider
-        {
-            get { return IsAuthenticated ? _broker : null; }
-        }
+        public BrokerProvider BrokerProvider { get; private set; }
 
         public bool IsAuthenticated
         {
@@ -88,7 +83,7 @@ namespace WealthLabPro
 
         public IEnumerable<string> AccountNumbers
         {
-            get { return BrokerProvider == null ? new string[0] : BrokerProvider.Accounts.Select(a => a.AccountNumber); }
+            get { return IsAuthenticated ? BrokerProvider.Accounts.Select(a => a.AccountNumber) : new string[0]; }
         }
 
         public string DefaultAccountNumber

@@ -26,8 +26,7 @@ namespace WealthLabPro
         public void PopulateTradeTypes()
         {
             string number = MainModule.Instance.DefaultAccountNumber;
-            BrokerProvider broker = MainModule.Instance.BrokerProvider;
-            Account account = broker == null ? null : broker.Accounts.FirstOrDefault(a => a.AccountNumber == number);
+            Account account = MainModule.Instance.BrokerProvider.Accounts.FirstOrDefault(a => a.AccountNumber == number);
             Text = "WealthSignals" + (account == null ? "" : " - " + number);
             SetRows(account == null ? new string[0][] : account.TradeTypes.Select(t => new[] { t.Key, string.Join(", ", t.Value) }));
         }

@@ -32,7 +32,8 @@ namespace WealthLabPro.Tests
             MainForm form = Harness.Start();
             Harness.Answer = DialogResult.Cancel;
             Harness.Click(form, "btnLogin");
-            Assert.IsNull(MainModule.Instance.BrokerProvider);
+            Assert.IsFalse(MainModule.Instance.IsAuthenticated);
+            Assert.IsEmpty(Get<ComboBox>(form, "cmbAccount").Items);
 
             Harness.Answer = DialogResult.OK;
             Harness.Click(form, "mniLogin");
@@ -138,10 +139,8 @@ namespace WealthLabPro.Tests
         [Test]
         public void AccountTradeTypesFollowTheAccountAndAction()
         {
-            MainForm first = Harness.Start();
-            Harness.Click(first, "btnLogin");
-            Harness.Click(first, "mniNewWorkspace3");
-            MainForm form = MainModule.MainForms.Single(f => f != first);
+            MainForm form = Harness.Start();
+            Harness.Click(form, "btnLogin");
             AccountTypeSelector selector = Get<AccountTypeSelector>(form, "accountTypeSelector1");
             Assert.AreEqual("Cash", selector.Text);
             FillTicket(form, "Short", "GE", "10");

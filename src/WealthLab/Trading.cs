@@ -79,12 +79,11 @@ namespace WealthLab
 
         private static string Place(Alert alert)
         {
-            BrokerProvider broker = MainModule.Instance.BrokerProvider;
-            if (broker == null)
+            if (!MainModule.Instance.IsAuthenticated)
                 return "Rejected: not signed in";
             try
             {
-                return "Filled at " + broker.PlaceOrder(alert).ToString("N2");
+                return "Filled at " + MainModule.Instance.BrokerProvider.PlaceOrder(alert).ToString("N2");
             }
             catch (Exception exc)
             {
