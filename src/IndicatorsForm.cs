@@ -21,6 +21,7 @@ namespace WealthLabPro
             _loader.BaseClass = "IndicatorHelper";
             _loader.Path = MainModule.ProgramFolder;
             _types = _loader.Types.ToList();
+            List.Columns[0].Width = 200;
             SetRows(_types.Select(t => new[] { ((IndicatorHelper)_loader.CreateInstance(t)).FriendlyName }));
             List.DoubleClick += List_DoubleClick;
         }
