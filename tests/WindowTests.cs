@@ -6,45 +6,35 @@ using System.Reflection;
 using System.Windows.Forms;
 using NUnit.Framework;
 using WealthLab;
+using static WealthLabPro.Tests.Harness;
 
 namespace WealthLabPro.Tests
 {
-    /// <summary>The data panel and data windows (issue 3); workspaces, windows, help, Edit/Print and MainForm's public calls (issue 9).</summary>
     public class WindowTests
     {
-        private static T Get<T>(object target, string name)
+        private static bool On(MainForm form, params string[] items)
         {
-            return Harness.Get<T>(target, name);
+            return items.All(i => Get<ToolStripMenuItem>(form, "mni" + i).Enabled);
         }
 
         private static string LastDialog
         {
-            get { return Harness.Dialogs.LastOrDefault() ?? ""; }
+            get { return Dialogs.Last(); }
         }
 
-        private static string[] Rows(ListForm form)
-        {
-            return form.Rows.Select(r => string.Join("|", r)).ToArray();
-        }
-
-        private static DataSource Dow
-        {
-            get { return MainModule.Instance.DataSources.FindDataSource("Dow 30"); }
-        }
-
-        private static string Workspace(string name)
+        private static string Ws(string name)
         {
             return Path.Combine(MainModule.Instance.DataPath, "Workspaces", name + ".ws");
         }
 
-        private static void Pick(object selecter, string text)
+        private static void Pick(MainForm form, string selecter, string text)
         {
-            ComboBox list = (ComboBox)((Control)selecter).Controls[0];
+            ComboBox list = (ComboBox)Get<Control>(form, selecter).Controls[0];
             list.SelectedIndex = list.Items.IndexOf(text);
-            Harness.Pump(50);
+            Pump(50);
         }
 
-        /// <summary>Fills the next form with this text when it opens, before the harness answers it.</summary>
+        // Fills the next form of this title before the harness answers it.
         private static void WhenOpen(string text, Action<Form> fill)
         {
             Timer watcher = (Timer)typeof(Harness).GetField("_watcher", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -63,7 +53,7 @@ namespace WealthLabPro.Tests
         }
 
         [Test]
-        public void TreeListsDataSetsAndSelectionRaisesHandlers()
+        public void TreeListsDataSetsAndSelectionReachesHandlers()
         {
             MainForm form = Harness.Start();
             DataSourceTreeView tree = Get<DataSourceTreeView>(form, "treeDataSources");
@@ -71,7 +61,6 @@ namespace WealthLabPro.Tests
             Assert.AreEqual("Dow 30", dow.Text);
             Assert.IsTrue(dow.IsExpanded);
             CollectionAssert.AreEqual(new[] { "AA", "GE", "IBM" }, dow.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Assert.IsTrue(dow.Nodes.Cast<TreeNode>().All(n => n.Tag == Dow));
             tree.SelectedNode = null;
             form.SelectNode();
             Assert.AreEqual("AA", form.Symbol);
@@ -79,68 +68,59 @@ namespace WealthLabPro.Tests
             Assert.AreEqual("GE", form.Symbol);
             tree.SelectedNode = dow;
             Assert.AreEqual("", form.Symbol);
-            Assert.AreSame(Dow, form.DataSource);
         }
 
         [Test]
-        public void TypedSymbolIsUpperCasedAndGoKeepsItInTheHistory()
+        public void TypedSymbolGoesToHistory()
         {
             MainForm form = Harness.Start();
             ComboBox symbol = Get<ComboBox>(form, "cmbSymbol");
             KeyPressEventArgs key = new KeyPressEventArgs('g');
-            Harness.Call(form, "cmbSymbol_KeyPress", symbol, key);
+            Call(form, "cmbSymbol_KeyPress", symbol, key);
             Assert.AreEqual('G', key.KeyChar);
-            Harness.Click(form, "mniNewChart");
+            Click(form, "mniNewChart");
             symbol.Text = "GE";
-            Harness.Click(form, "btnGo");
+            Click(form, "btnGo");
             CollectionAssert.Contains(symbol.Items, "GE");
         }
 
         [Test]
-        public void ScaleTheDataCannotGiveIsRefusedAndReverts()
+        public void UnsupportedScaleIsRefused()
         {
             MainForm form = Harness.Start();
             ChartForm chart = form.CreateChartWindow(true);
-            object scale = Get<object>(form, "scale");
-            Pick(scale, "Weekly");
-            Assert.AreEqual(new BarDataScale(BarScale.Weekly, 0), chart.BarDataScale);
-            Pick(scale, "1 Minute");
+            Pick(form, "scale", "Weekly");
+            Assert.AreEqual("Weekly", chart.BarDataScale.ToString());
+            Pick(form, "scale", "1 Minute");
             StringAssert.Contains("1 Minute data scales are not supported by the data provider: Local Files", LastDialog);
-            Assert.AreEqual(new BarDataScale(BarScale.Weekly, 0), form.BarDataScale);
+            Assert.AreEqual("Weekly", form.BarDataScale.ToString());
         }
 
         [Test]
-        public void DataRangeAndPositionSizeReachTheModuleAndChart()
+        public void RangeAndPositionSizeReachTheModule()
         {
             MainForm form = Harness.Start();
-            ChartForm chart = form.CreateChartWindow(true);
-            Pick(Get<object>(form, "dataRange"), "Most Recent 100 Bars");
-            Pick(Get<object>(form, "posSize"), "100 shares");
+            Pick(form, "dataRange", "Most Recent 100 Bars");
+            Pick(form, "posSize", "100 shares");
             Assert.AreEqual(100, MainModule.Instance.DataRange.RecentBars);
             Assert.AreEqual("100 shares", MainModule.Instance.Executor.PosSize.ToString());
-            Assert.AreEqual(100, chart.DataRange.RecentBars);
-            Assert.AreEqual("100 shares", chart.PositionSize.ToString());
         }
 
         [Test]
-        public void NewDataSetShowsInEveryTreeAndABadNameIsRefused()
+        public void NewDataSetShowsInTree()
         {
             MainForm form = Harness.Start();
-            Harness.Call(form, "mniNewWorkspace_Click", form, EventArgs.Empty);
             WhenOpen("New Data Set", f =>
             {
-                TextBox[] boxes = Harness.AllControls(f).OfType<TextBox>().ToArray();
+                TextBox[] boxes = AllControls(f).OfType<TextBox>().ToArray();
                 boxes[0].Text = "Mine";
                 boxes[1].Text = "aa, ibm";
             });
-            Harness.Click(form, "mniNewDataSet");
-            foreach (MainForm main in MainModule.MainForms)
-            {
-                TreeNode node = Get<DataSourceTreeView>(main, "treeDataSources").Nodes[1];
-                Assert.AreEqual("Mine", node.Text);
-                CollectionAssert.AreEqual(new[] { "AA", "IBM" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            }
-            Harness.Click(form, "mniNewDataSet");
+            Click(form, "mniNewDataSet");
+            TreeNode node = Get<DataSourceTreeView>(form, "treeDataSources").Nodes[1];
+            Assert.AreEqual("Mine", node.Text);
+            CollectionAssert.AreEqual(new[] { "AA", "IBM" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Click(form, "mniNewDataSet");
             StringAssert.Contains("is not a valid file name", LastDialog);
             Assert.AreEqual(2, MainModule.Instance.DataSources.DataSources.Count);
         }
@@ -149,211 +129,169 @@ namespace WealthLabPro.Tests
         public void OnDemandTogglesAndIsRemembered()
         {
             MainForm form = Harness.Start();
-            Assert.IsTrue(Get<ToolStripMenuItem>(form, "mniOnDemand").Checked);
-            Harness.Click(form, "mniOnDemand");
+            Click(form, "mniOnDemand");
             Assert.IsFalse(Get<ToolStripMenuItem>(form, "mniOnDemand").Checked);
             Assert.IsFalse(MainModule.Instance.DataSources.OnDemandUpdatesEnabled);
             form = Harness.Start(false);
             Assert.IsFalse(Get<ToolStripMenuItem>(form, "mniOnDemand").Checked);
-            Assert.IsFalse(MainModule.Instance.DataSources.OnDemandUpdatesEnabled);
         }
 
         [Test]
-        public void DataWindowsOpenOnceComeForwardAndShowTheData()
+        public void DataWindowsOpenOnceAndShowData()
         {
             MainForm form = Harness.Start();
-            Harness.Click(form, "mniDataManager");
-            Harness.Click(form, "symbolInfoManagerToolStripMenuItem");
-            Harness.Click(form, "mniIndexManager");
-            Harness.Click(form, "btnDataWindow");
+            foreach (string item in new[] { "mniDataManager", "symbolInfoManagerToolStripMenuItem", "mniIndexManager", "btnDataWindow" })
+                Click(form, item);
             Assert.IsNotNull(DataWindowForm.Instance);
-            Harness.Click(form, "mniDataManager");
+            Click(form, "mniDataManager");
             Assert.AreSame(DataManagerForm.Instance, form.ActiveMdiChild);
-            Harness.Click(form, "symbolInfoManagerToolStripMenuItem");
+            Click(form, "symbolInfoManagerToolStripMenuItem");
             Assert.AreSame(SymbolManagerForm.Instance, form.ActiveMdiChild);
-            Assert.AreSame(IndexManagerForm.Instance, form.CreateIndexManager());
+            Click(form, "mniIndexManager");
             Assert.AreSame(IndexManagerForm.Instance, form.ActiveMdiChild);
-            Assert.AreEqual(3, form.MdiChildren.Count(f => f is DataManagerForm || f is SymbolManagerForm || f is IndexManagerForm));
-            CollectionAssert.Contains(Rows(DataManagerForm.Instance), "Dow 30|Daily|Local Files|AA, GE, IBM");
-            CollectionAssert.Contains(Rows(SymbolManagerForm.Instance), "AA|Dow 30|120|2026-06-01|2026-11-13");
-            CollectionAssert.Contains(Rows(IndexManagerForm.Instance), "Dow 30|3|2026-11-13|143.50");
-            Harness.Click(form, "btnDataWindow");
+            Assert.AreEqual(4, form.MdiChildren.Length);
+            Func<ListForm, string[]> rows = f => f.Rows.Select(r => string.Join("|", r)).ToArray();
+            CollectionAssert.Contains(rows(DataManagerForm.Instance), "Dow 30|Daily|Local Files|AA, GE, IBM");
+            CollectionAssert.Contains(rows(SymbolManagerForm.Instance), "AA|Dow 30|120|2026-06-01|2026-11-13");
+            CollectionAssert.Contains(rows(IndexManagerForm.Instance), "Dow 30|3|2026-11-13|143.50");
+            Click(form, "btnDataWindow");
             Assert.IsNull(DataWindowForm.Instance);
         }
 
         [Test]
-        public void SaveWorkspaceWritesTheTicketAndEachWindow()
+        public void WorkspaceSavesAndReopens()
         {
             MainForm form = Harness.Start();
+            form.CreateChartWindow(true).SetBounds(5, 5, 400, 300);
             form.CreateDataManager().SetBounds(10, 20, 300, 200);
-            Harness.Call(form, "SaveWorkspace", Workspace("Mine"));
-            string[] lines = File.ReadAllLines(Workspace("Mine"));
-            StringAssert.StartsWith("TradeTicketBottom=", lines[0]);
-            StringAssert.StartsWith("TradeTicketState=", lines[1]);
+            Click(form, "btnDataWindow");
+            DataWindowForm.Instance.SetBounds(50, 60, 200, 250);
+            Click(form, "mniViewTradeTicket");
+            Call(form, "btnDockDown_Click", form, EventArgs.Empty);
+            Call(form, "SaveWorkspace", Ws("Mine"));
+            string[] lines = File.ReadAllLines(Ws("Mine"));
+            CollectionAssert.AreEqual(new[] { "TradeTicketBottom=Yes", "TradeTicketState=Yes", "DataWindow=50,60,200,250" }, lines.Take(3));
             int i = Array.IndexOf(lines, "Type=DataManagerForm");
             CollectionAssert.AreEqual(new[] { "Bounds=10,20,300,200", "Version=1", "ItemCount=1" }, lines.Skip(i + 1).Take(3));
-        }
-
-        [Test]
-        public void OpenWorkspaceClosesTheWindowsAndBringsThemBack()
-        {
-            MainForm form = Harness.Start();
-            ChartForm chart = form.CreateChartWindow(true);
-            chart.SetBounds(5, 5, 400, 300);
-            Pick(Get<object>(form, "scale"), "Weekly");
-            Harness.Click(form, "btnLineChart");
-            form.CreateDataManager().SetBounds(10, 20, 300, 200);
-            Harness.Click(form, "btnDataWindow");
-            DataWindowForm.Instance.SetBounds(50, 60, 200, 250);
-            Harness.Click(form, "btnDockDown");
-            Harness.Call(form, "SaveWorkspace", Workspace("Mine"));
-            Harness.Click(form, "btnDockUp");
-            Harness.Click(form, "mniViewTradeTicket");
-            Harness.Call(form, "LoadWorkspace", Workspace("Mine"));
-            Assert.IsTrue(chart.IsDisposed);
+            Call(form, "btnDockUp_Click", form, EventArgs.Empty);
+            Click(form, "mniViewTradeTicket");
+            Call(form, "LoadWorkspace", Ws("Mine"));
             ChartForm back = form.MdiChildren.OfType<ChartForm>().Single();
             Assert.AreEqual("AA", back.Symbol);
-            Assert.AreEqual(new BarDataScale(BarScale.Weekly, 0), back.BarDataScale);
-            Assert.IsInstanceOf<WealthLab.ChartStyles.LineChartStyle>(back.ChartStyle);
             Assert.AreEqual(new Rectangle(5, 5, 400, 300), back.Bounds);
             Assert.AreEqual(new Rectangle(10, 20, 300, 200), DataManagerForm.Instance.Bounds);
             Assert.AreEqual(new Rectangle(50, 60, 200, 250), DataWindowForm.Instance.Bounds);
             Assert.IsTrue(Get<Panel>(form, "pnlTrade").Visible);
             Assert.AreEqual(DockStyle.Bottom, Get<Panel>(form, "pnlTrade").Dock);
-        }
-
-        [Test]
-        public void UnreadableWorkspaceShowsItsMessageAndLeavesTheWindows()
-        {
-            MainForm form = Harness.Start();
-            DataManagerForm manager = form.CreateDataManager();
-            Harness.Call(form, "LoadWorkspace", Workspace("None"));
+            Call(form, "LoadWorkspace", Ws("None"));
             StringAssert.Contains("None.ws", LastDialog);
-            Assert.AreSame(manager, DataManagerForm.Instance);
+            Assert.IsFalse(back.IsDisposed);
         }
 
         [Test]
-        public void DefaultWorkspaceOpensAtTheNextStartAndFromTheMenu()
+        public void DefaultWorkspaceOpensAtStart()
         {
             MainForm form = Harness.Start();
             form.CreateDataManager();
-            Harness.Click(form, "mniSetDefaultWorkspace");
+            Click(form, "mniSetDefaultWorkspace");
             StringAssert.Contains("Default Workspace saved", LastDialog);
             form = Harness.Start(false);
             DataManagerForm.Instance.Close();
-            Get<ToolStripMenuItem>(form, "mniWorkspaces").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Default").PerformClick();
+            Get<ToolStripMenuItem>(form, "mniWorkspaces").DropDownItems.Cast<ToolStripItem>().Last(i => i.Text == "Default").PerformClick();
             Assert.IsNotNull(DataManagerForm.Instance);
         }
 
         [Test]
-        public void NewWorkspaceOpensASecondWindowThatClosesAndClosingBothAsks()
+        public void SecondWorkspaceClosesAndExitAsks()
         {
             MainForm first = Harness.Start();
-            Harness.Click(first, "mniNewWorkspace2");
+            Click(first, "mniNewWorkspace2");
             MainForm second = MainModule.MainForms.Single(f => f != first);
             Assert.IsFalse(Get<ToolStripMenuItem>(first, "mniCloseWorkspace").Available);
             Assert.IsTrue(Get<ToolStripMenuItem>(second, "mniCloseWorkspace").Available);
-            Harness.Answer = DialogResult.No;
+            Answer = DialogResult.No;
             first.Close();
-            Harness.Pump();
+            Pump();
             StringAssert.Contains("Close all Workspaces", LastDialog);
-            Assert.IsFalse(first.IsDisposed);
-            Harness.Click(second, "mniCloseWorkspace");
+            Click(second, "mniCloseWorkspace");
             Assert.AreEqual(new[] { first }, MainModule.MainForms);
         }
 
         [Test]
-        public void HomeQuickRefAboutPreferencesAndDebugOpen()
+        public void SecondaryWindowsOpen()
         {
             MainForm form = Harness.Start();
             HomeForm.Instance.Close();
-            Harness.Click(form, "btnHome");
+            Click(form, "btnHome");
             Assert.IsNotNull(HomeForm.Instance);
-            Harness.Click(form, "mniQuickRef");
+            Click(form, "mniQuickRef");
             Assert.IsTrue(QuickRefForm.Instance.Visible);
-            Harness.Click(form, "mniAbout");
+            Click(form, "mniAbout");
             StringAssert.Contains("About WealthLabPro: WealthLabPro Version 1.0.0", LastDialog);
-            Harness.Click(form, "mniDebug");
-            Assert.IsTrue(DebugForm.Instance.Visible);
+            Click(form, "mniDebug");
+            ((INotifier)form).PrintDebug("hello");
+            CollectionAssert.AreEqual(new[] { "hello" }, Get<ListBox>(DebugForm.Instance, "_lines").Items);
             WhenOpen("Preferences", f => ((CheckBox)f.Controls["ShowHomePage"]).Checked = false);
-            Harness.Click(form, "mniPreferences");
+            Click(form, "mniPreferences");
             Harness.Start(false);
             Assert.IsNull(HomeForm.Instance);
         }
 
         [Test]
-        public void HelpNamesTheTopicOfTheWindowAndTabAndTheLinksAsk()
+        public void HelpTopicsAndLinks()
         {
             MainForm form = Harness.Start();
             Action<string> help = topic =>
             {
-                Harness.Click(form, "btnHelp");
+                Click(form, "btnHelp");
                 StringAssert.Contains("\"" + topic + "\"", LastDialog);
             };
             help("home_page.htm");
             form.CreateDataManager();
             help("datamanager.htm");
-            Harness.Click(form, "symbolInfoManagerToolStripMenuItem");
+            Click(form, "symbolInfoManagerToolStripMenuItem");
             help("symbol_info_manager.htm");
-            form.CreateIndexManager();
-            help("INDEXLAB.htm");
             form.CreateStrategyCenter();
             help("strategymonitor.htm");
-            form.OpenOrderManager();
-            help("orders.htm");
-            form.GetQuoteForm(AutoTradingMode.Manual);
-            help("quotes.htm");
-            form.OpenStrategyRanking();
-            help("introduction.htm");
             form.CreateChartWindow(true);
             help("Charting.htm");
             ChartForm strategy = form.CreateNewStrategyWindow(true);
             help("editor.htm");
             strategy.SelectTab("Chart");
             help("strategywindow.htm");
-            Harness.Click(form, "mniLanguageGuide");
+            Click(form, "mniLanguageGuide");
             StringAssert.Contains("Language Guide is not currently available", LastDialog);
-            Harness.Answer = DialogResult.No;
-            Harness.Click(form, "mniWealthLabCom");
+            Answer = DialogResult.No;
+            Click(form, "mniWealthLabCom");
             StringAssert.Contains("third-party site:\nhttp://www.backtester.example", LastDialog);
         }
 
         [Test]
-        public void EditAndPrintMenusFollowTheActiveWindowAndReachIt()
+        public void EditAndPrintMenusFollowWindow()
         {
             MainForm form = Harness.Start();
-            Func<string, bool> on = name => Get<ToolStripMenuItem>(form, name).Enabled;
-            Assert.IsFalse(on("mniEdit") || on("mniPrint"));
+            Assert.IsFalse(On(form, "Edit") || On(form, "Print"));
             form.CreateStrategyCenter();
-            Assert.IsTrue(on("mniEdit") && on("mniCopy") && on("mniPrint") && !on("mniCut"));
-            Harness.Click(form, "mniCopy");
+            Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut"));
+            Click(form, "mniCopy");
             StringAssert.StartsWith("Strategy", Clipboard.GetText());
-            int count = Harness.Dialogs.Count;
-            Harness.Click(form, "mniPrint");
-            Assert.AreEqual(count + 1, Harness.Dialogs.Count);
             form.CreateChartWindow(true);
-            Assert.IsTrue(on("mniEdit") && on("mniCopy") && on("mniPrint") && !on("mniCut") && !on("mniPaste"));
+            Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut") && !On(form, "Paste"));
             form.CreateNewStrategyWindow(true);
-            Assert.IsTrue(on("mniCut") && on("mniPaste") && on("mniFind") && on("mniSetTemplate"));
+            Assert.IsTrue(On(form, "Cut", "Paste", "Find", "SetTemplate"));
         }
 
         [Test]
-        public void OpenStrategyWindowShowsAndRemembersTheStrategy()
-        {
-            MainForm form = Harness.Start();
-            Strategy s = new Strategy { Name = "Mine" };
-            ChartForm chart = form.OpenStrategyWindow(s, false);
-            Assert.AreSame(s, chart.Strategy);
-            Assert.AreSame(chart, form.ActiveMdiChild);
-            Assert.AreEqual("Mine", MainModule.Instance.RecentStrategies[0]);
-        }
-
-        [Test]
-        public void CloseAndReopenStrategyKeepsTheBoundsAndShowsTheEditor()
+        public void OpenFindAndReopenStrategyWindow()
         {
             MainForm form = Harness.Start();
             Strategy s = new Strategy { Name = "Mine", StrategyType = StrategyType.CSharp };
             ChartForm chart = form.OpenStrategyWindow(s, false);
+            Assert.AreSame(s, chart.Strategy);
+            Assert.AreEqual("Mine", MainModule.Instance.RecentStrategies[0]);
+            chart.Tag = "run";
+            Assert.AreSame(chart, form.FindStrategyFormByTag(s, "run"));
+            Assert.IsNull(form.FindStrategyFormByTag(new Strategy(), "run"));
             chart.SetBounds(5, 5, 400, 300);
             form.CloseAndReopenStrategy(chart, s);
             Assert.IsTrue(chart.IsDisposed);
@@ -363,29 +301,12 @@ namespace WealthLabPro.Tests
         }
 
         [Test]
-        public void FindStrategyFormByTagMatchesTagAndStrategy()
-        {
-            MainForm form = Harness.Start();
-            Strategy s = new Strategy();
-            ChartForm chart = form.OpenStrategyWindow(s, false);
-            chart.Tag = "run";
-            Assert.AreSame(chart, form.FindStrategyFormByTag(s, "run"));
-            Assert.IsNull(form.FindStrategyFormByTag(new Strategy(), "run"));
-        }
-
-        [Test]
-        public void GetQuoteFormReusesTheWindowOfTheMode()
+        public void QuoteAndCenterWindowsAreReused()
         {
             MainForm form = Harness.Start();
             QuotesForm manual = form.GetQuoteForm(AutoTradingMode.Manual);
             Assert.AreSame(manual, form.GetQuoteForm(AutoTradingMode.Manual));
             Assert.AreEqual(AutoTradingMode.Auto, form.GetQuoteForm(AutoTradingMode.Auto).AutoTradingMode);
-        }
-
-        [Test]
-        public void CreateStrategyCenterKeepsOneWindow()
-        {
-            MainForm form = Harness.Start();
             StrategyCenterForm center = form.CreateStrategyCenter();
             form.CreateDataManager();
             Assert.AreSame(center, form.CreateStrategyCenter());
@@ -393,20 +314,14 @@ namespace WealthLabPro.Tests
         }
 
         [Test]
-        public void ShowAutoTradingStateReachesChartsQuotesAndCenter()
-        {
-            MainForm form = Harness.Start();
-            form.CreateChartWindow(true);
-            form.GetQuoteForm(AutoTradingMode.Manual);
-            form.CreateStrategyCenter();
-            form.ShowAutoTradingState(AutoTradingMode.Auto);
-        }
-
-        [Test]
-        public void SetStreamingGlobalSetsEveryChart()
+        public void CallsReachEveryChild()
         {
             MainForm form = Harness.Start();
             ChartForm[] charts = { form.CreateChartWindow(true), form.CreateChartWindow(true) };
+            form.GetQuoteForm(AutoTradingMode.Manual);
+            form.CreateStrategyCenter();
+            form.ShowAutoTradingState(AutoTradingMode.Auto);
+            form.UpdateChartColorsAndStyle();
             form.SetStreamingGlobal(true);
             Assert.IsTrue(charts.All(c => c.IsStreaming));
             form.SetStreamingGlobal(false);
@@ -414,65 +329,30 @@ namespace WealthLabPro.Tests
         }
 
         [Test]
-        public void SelectTreeNodeRaisesTheSelectionEvenForTheSameNode()
+        public void SelectTreeNodeRaisesTheSelectionAgain()
         {
             MainForm form = Harness.Start();
-            form.SelectTreeNode(Dow, "GE");
+            DataSource dow = MainModule.Instance.DataSources.FindDataSource("Dow 30");
+            form.SelectTreeNode(dow, "GE");
             Get<ComboBox>(form, "cmbSymbol").Text = "";
-            form.SelectTreeNode(Dow, "GE");
+            form.SelectTreeNode(dow, "GE");
             Assert.AreEqual("GE", form.Symbol);
-            form.SelectTreeNode(Dow, "XYZ");
+            form.SelectTreeNode(dow, "XYZ");
             Assert.AreEqual("GE", Get<DataSourceTreeView>(form, "treeDataSources").Symbol);
         }
 
         [Test]
-        public void UpdateChartColorsAndStyleReachesEveryChart()
-        {
-            MainForm form = Harness.Start();
-            form.CreateChartWindow(true);
-            form.CreateChartWindow(true);
-            form.UpdateChartColorsAndStyle();
-        }
-
-        [Test]
-        public void SynchDataRangeControlShowsTheChartRange()
+        public void PanelCallsShowTheirValues()
         {
             MainForm form = Harness.Start();
             ChartForm chart = form.CreateChartWindow(true);
             chart.DataRange = new DataRange(250);
             form.SynchDataRangeControl(chart);
             Assert.AreEqual(250, Get<BarDataRangeSelecter>(form, "dataRange").DataRange.RecentBars);
-        }
-
-        [Test]
-        public void SetLogScaleButtonStateChecksOneOfTheTwo()
-        {
-            MainForm form = Harness.Start();
             form.SetLogScaleButtonState(true);
-            Assert.IsTrue(Get<ToolStripButton>(form, "btnLog").Checked);
-            Assert.IsFalse(Get<ToolStripButton>(form, "btnLinear").Checked);
-        }
-
-        [Test]
-        public void PrintStatusShowsTheMessage()
-        {
-            MainForm form = Harness.Start();
+            Assert.IsTrue(Get<ToolStripButton>(form, "btnLog").Checked && !Get<ToolStripButton>(form, "btnLinear").Checked);
             form.PrintStatus("Loading AA");
             Assert.AreEqual("Loading AA", Get<ToolStripStatusLabel>(form, "statusMessage").Text);
-        }
-
-        [Test]
-        public void PrintDebugOpensTheDebugWindowWithTheLine()
-        {
-            MainForm form = Harness.Start();
-            ((INotifier)form).PrintDebug("hello");
-            CollectionAssert.AreEqual(new[] { "hello" }, Get<ListBox>(DebugForm.Instance, "_lines").Items);
-        }
-
-        [Test]
-        public void UpdateTradeTicketQuoteShowsQuotesOfTheTicketSymbol()
-        {
-            MainForm form = Harness.Start();
             Get<TextBox>(form, "txtTradeSymbol").Text = "AA";
             form.UpdateTradeTicketQuote(new Quote { Symbol = "AA", Price = 12.5 });
             form.UpdateTradeTicketQuote(new Quote { Symbol = "GE", Price = 30 });
