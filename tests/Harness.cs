@@ -31,8 +31,9 @@ namespace WealthLabPro.Tests
                     // Mono's message box draws its text instead of holding it in a control.
                     FieldInfo message = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     Dialogs.Add(f.Text + ": " + (message == null ? "" : message.GetValue(f) + " ") + string.Join(" ", AllControls(f).Select(c => c.Text)));
-                    f.DialogResult = Answer;
-                    f.Close();
+                    // Closed from the message loop, not in this tick, so a box shown while it closes is answered too.
+                    DialogResult answer = Answer;
+                    f.BeginInvoke((MethodInvoker)delegate { f.DialogResult = answer; f.Close(); });
                 }
             };
             _watcher.Start();

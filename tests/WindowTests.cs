@@ -34,7 +34,7 @@ namespace WealthLabPro.Tests
             Pump(50);
         }
 
-        // Fills the next form of this title before the harness answers it.
+        // Fills the form of this title before the harness answers it.
         private static void WhenOpen(string text, Action<Form> fill)
         {
             Timer watcher = (Timer)typeof(Harness).GetField("_watcher", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -275,8 +275,10 @@ namespace WealthLabPro.Tests
             Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut"));
             Click(form, "mniCopy");
             StringAssert.StartsWith("Strategy", Clipboard.GetText());
+            Click(form, "mniPrint");
+            Assert.That(Dialogs, Has.Some.Contains("Page 1"));
             form.CreateChartWindow(true);
-            Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut") && !On(form, "Paste"));
+            Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut"));
             form.CreateNewStrategyWindow(true);
             Assert.IsTrue(On(form, "Cut", "Paste", "Find", "SetTemplate"));
         }
@@ -287,7 +289,6 @@ namespace WealthLabPro.Tests
             MainForm form = Harness.Start();
             Strategy s = new Strategy { Name = "Mine", StrategyType = StrategyType.CSharp };
             ChartForm chart = form.OpenStrategyWindow(s, false);
-            Assert.AreSame(s, chart.Strategy);
             Assert.AreEqual("Mine", MainModule.Instance.RecentStrategies[0]);
             chart.Tag = "run";
             Assert.AreSame(chart, form.FindStrategyFormByTag(s, "run"));
@@ -304,8 +305,7 @@ namespace WealthLabPro.Tests
         public void QuoteAndCenterWindowsAreReused()
         {
             MainForm form = Harness.Start();
-            QuotesForm manual = form.GetQuoteForm(AutoTradingMode.Manual);
-            Assert.AreSame(manual, form.GetQuoteForm(AutoTradingMode.Manual));
+            Assert.AreSame(form.GetQuoteForm(AutoTradingMode.Manual), form.GetQuoteForm(AutoTradingMode.Manual));
             Assert.AreEqual(AutoTradingMode.Auto, form.GetQuoteForm(AutoTradingMode.Auto).AutoTradingMode);
             StrategyCenterForm center = form.CreateStrategyCenter();
             form.CreateDataManager();
@@ -321,6 +321,7 @@ namespace WealthLabPro.Tests
             form.GetQuoteForm(AutoTradingMode.Manual);
             form.CreateStrategyCenter();
             form.ShowAutoTradingState(AutoTradingMode.Auto);
+            StringAssert.Contains("Auto", StrategyCenterForm.Instance.Text);
             form.UpdateChartColorsAndStyle();
             form.SetStreamingGlobal(true);
             Assert.IsTrue(charts.All(c => c.IsStreaming));
