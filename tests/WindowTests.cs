@@ -120,6 +120,7 @@ namespace WealthLabPro.Tests
             TreeNode node = Get<DataSourceTreeView>(form, "treeDataSources").Nodes[1];
             Assert.AreEqual("Mine", node.Text);
             CollectionAssert.AreEqual(new[] { "AA", "IBM" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Throws<ArgumentException>(() => MainModule.Instance.DataSources.AddDataSource("Mine", new string[0]));
             Click(form, "mniNewDataSet");
             StringAssert.Contains("is not a valid file name", LastDialog);
             Assert.AreEqual(2, MainModule.Instance.DataSources.DataSources.Count);
@@ -197,7 +198,7 @@ namespace WealthLabPro.Tests
             StringAssert.Contains("Default Workspace saved", LastDialog);
             form = Harness.Start(false);
             DataManagerForm.Instance.Close();
-            Get<ToolStripMenuItem>(form, "mniWorkspaces").DropDownItems.Cast<ToolStripItem>().Last(i => i.Text == "Default").PerformClick();
+            Get<ToolStripMenuItem>(form, "mniWorkspaces").DropDownItems.Cast<ToolStripItem>().Last().PerformClick();
             Assert.IsNotNull(DataManagerForm.Instance);
         }
 
@@ -211,7 +212,6 @@ namespace WealthLabPro.Tests
             Assert.IsTrue(Get<ToolStripMenuItem>(second, "mniCloseWorkspace").Available);
             Answer = DialogResult.No;
             first.Close();
-            Pump();
             StringAssert.Contains("Close all Workspaces", LastDialog);
             Click(second, "mniCloseWorkspace");
             Assert.AreEqual(new[] { first }, MainModule.MainForms);

@@ -303,6 +303,8 @@ namespace WealthLab
         public DataSource AddDataSource(string name, IEnumerable<string> symbols)
         {
             FileNameValidator.ValidateFileName(name);
+            if (FindDataSource(name) != null)
+                throw new ArgumentException("A data set named \"" + name + "\" already exists.");
             string folder = Path.Combine(_userFolder, name);
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "symbols.txt"), symbols.ToArray());
