@@ -130,8 +130,8 @@ namespace WealthLabPro
                 mniLanguageGuide = Mi("WealthScript &Language Guide", mniLanguageGuide_Click),
                 mniQuickRef2 = Mi("&QuickRef", mniQuickRef_Click),
                 sepHelp = Sep(),
-                mniFidelityCom = Mi("&Fidelity Web Site", mniFidelityCom_Click),
-                mniWealthLabCom = Mi("&Wealth-Lab Web Site", mniWealthLabCom_Click),
+                mniFidelityCom = Mi("&Brokerage Web Site", mniFidelityCom_Click),
+                mniWealthLabCom = Mi("&Back-Testing Web Site", mniWealthLabCom_Click),
                 sepHelp2 = Sep(),
                 mniSoftwareUpgrade = Mi("Check for Software &Upgrade", nmiSoftwareUpgradeToolStripMenuItem_Click),
                 sepUpgrade = Sep(),
@@ -372,7 +372,7 @@ namespace WealthLabPro
             KeyPreview = true;
             MainMenuStrip = menuMain;
             Name = "MainForm";
-            Text = "Wealth-Lab Pro";
+            Text = "WealthLabPro";
             Controls.AddRange(new Control[] {
                 toolbarDrawing, splitter, pnlTree, pnlTrade, toolbar, toolbarNav, status, menuMain });
             Load += MainForm_Load;

@@ -168,8 +168,7 @@ namespace WealthLabPro.Tests
         {
             MainForm form = Harness.Start();
             Harness.Click(form, "mniSoftwareUpgrade");
-            // the message box text is in no control
-            Assert.AreEqual(Application.ProductName + ": OK", Harness.Dialogs.Single());
+            StringAssert.Contains("The installed version of " + Application.ProductName + " is current.", Harness.Dialogs.Single());
         }
 
         private static ToolStripItem Ticker(MainForm form, string symbol)
