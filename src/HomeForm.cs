@@ -5,16 +5,34 @@ using WealthLab;
 
 namespace WealthLabPro
 {
+    /// <summary>The home page: the strategies opened last; a double-click opens one.</summary>
     public class HomeForm : ListForm, IWorkspace
     {
         public HomeForm()
-            : base("HomeForm", "HomeForm", "Item")
+            : base("HomeForm", "Home", "Recent Strategies")
         {
             Name = "HomeForm";
             Instance = this;
+            List.Columns[0].Width = 300;
+            List.DoubleClick += delegate
+            {
+                if (List.SelectedItems.Count == 0)
+                    return;
+                Strategy s = MainModule.Instance.Strategies.Find(List.SelectedItems[0].Text);
+                if (s == null)
+                    MessageBox.Show("The Strategy \"" + List.SelectedItems[0].Text + "\" is no longer in the library.", Text);
+                else
+                    MyMainForm.OpenStrategyWindow(s);
+            };
         }
 
         public static HomeForm Instance { get; private set; }
+
+        protected override void OnActivated(EventArgs e)
+        {
+            SetRows(MainModule.Instance.RecentStrategies.ConvertAll(s => new[] { s }));
+            base.OnActivated(e);
+        }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
