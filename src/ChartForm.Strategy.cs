@@ -17,6 +17,7 @@ namespace WealthLabPro
         private WealthScript _script;
         private bool _scriptChanged;
         private bool _sliderRun;
+        private bool _showResults;
         private TextBox _editor;
         private readonly ComboBox[] _ruleCross = new ComboBox[2], _ruleIndicator = new ComboBox[2];
         private readonly NumericUpDown[] _rulePeriod = new NumericUpDown[2];
@@ -137,6 +138,7 @@ namespace WealthLabPro
         /// <summary>Builds the script again when its code changed; false when it does not compile.</summary>
         private bool PrepareScript()
         {
+            _showResults = _scriptChanged && !_sliderRun;
             if (_script == null || _scriptChanged)
             {
                 BuildScript();
@@ -190,7 +192,7 @@ namespace WealthLabPro
             _markers.Clear();
         }
 
-        /// <summary>Shows the figures of the run; a run started from a strategy tab other than a slider's moves to the results.</summary>
+        /// <summary>Shows the figures of the run; the first run after an edit, unless a slider's, moves to the results.</summary>
         private void ShowResults(List<Position> positions, string resultTab)
         {
             NetProfit = Position.NetProfit(positions);
@@ -207,7 +209,7 @@ namespace WealthLabPro
                 new[] { "Largest Loser", positions.Count == 0 ? "" : positions.Min(p => p.Profit).ToString("N2") },
                 new[] { "Open Positions", positions.Count(p => p.Active).ToString() }
             });
-            if (!_sliderRun && (Tab == "Editor" || Tab == "Rules" || Tab == "Combination Strategy"))
+            if (_showResults)
                 Tabs.SelectedTab = Tabs.TabPages[resultTab];
             _sliderRun = false;
             RefreshOptimizerViews();

@@ -28,7 +28,9 @@ namespace WealthLabPro.Tests
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                 {
-                    Dialogs.Add(f.Text + ": " + string.Join(" ", AllControls(f).Select(c => c.Text)));
+                    // Mono's message box draws its text instead of holding it in a control.
+                    FieldInfo message = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Dialogs.Add(f.Text + ": " + (message == null ? "" : message.GetValue(f) + " ") + string.Join(" ", AllControls(f).Select(c => c.Text)));
                     f.DialogResult = Answer;
                     f.Close();
                 }
