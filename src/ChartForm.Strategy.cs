@@ -23,11 +23,9 @@ namespace WealthLabPro
         private readonly NumericUpDown[] _rulePeriod = new NumericUpDown[2];
         private CheckedListBox _combination;
         private ReportView _performance;
-        private Optimization _optimization;
         private List<ChartSeries> _plots = new List<ChartSeries>();
         private List<ChartMarker> _markers = new List<ChartMarker>();
 
-        /// <summary>The net profit of the last run, or null before one.</summary>
         internal double? NetProfit { get; private set; }
 
         public Strategy Strategy
@@ -50,8 +48,7 @@ namespace WealthLabPro
                 }
                 else
                 {
-                    _editor = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, AcceptsTab = true, Dock = DockStyle.Fill };
-                    _editor.Font = new Font(FontFamily.GenericMonospace, 10);
+                    _editor = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, AcceptsTab = true, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 10) };
                     _editor.Text = value.Code.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
                     _editor.TextChanged += delegate { _scriptChanged = true; };
                     AddPage("Editor", _editor);
@@ -60,7 +57,7 @@ namespace WealthLabPro
                 _performance = new ReportView("Figure", "Value");
                 AddPage("Performance", _performance, runs);
                 _performance.Show();
-                _optimization = new Optimization(() => _script, () => MultiSymbolMode && DataSource != null ? DataSource.Symbols.Count : 1, runs);
+                Optimization = new Optimization(() => _script, () => MultiSymbolMode && DataSource != null ? DataSource.Symbols.Count : 1, runs);
                 BuildScript();
                 MainModule.Instance.Strategies.LoadStrategyParameters(value, _script);
                 RefreshOptimizerViews();
@@ -69,19 +66,14 @@ namespace WealthLabPro
 
         public WealthScript WealthScript { get { return _script; } }
         public bool ParametersNeedSave { get; set; }
-        public Optimization Optimization { get { return _optimization; } }
+        public Optimization Optimization { get; private set; }
         public bool HasEditor { get { return _editor != null; } }
         public string EditorCode { get { return HasEditor ? _editor.Text : ""; } }
         public bool SliderValueChanging { set { _sliderRun = value; } }
 
         public IPerformanceVisualizer SelectedVisualizer
         {
-            get { return Tab == "Performance" ? _performance : null; }
-        }
-
-        private string Tab
-        {
-            get { return Tabs.SelectedTab == null ? "" : Tabs.SelectedTab.Name; }
+            get { return CurrentTabName == "Performance" ? _performance : null; }
         }
 
         private void AddPage(string name, params Control[] controls)
@@ -135,7 +127,6 @@ namespace WealthLabPro
             _scriptChanged = false;
         }
 
-        /// <summary>Builds the script again when its code changed; false when it does not compile.</summary>
         private bool PrepareScript()
         {
             _showResults = _scriptChanged && !_sliderRun;
@@ -192,21 +183,19 @@ namespace WealthLabPro
             _markers.Clear();
         }
 
-        /// <summary>Shows the figures of the run; the first run after an edit, unless a slider's, moves to the results.</summary>
+        // The first run after an edit, unless a slider's, moves to the results.
         private void ShowResults(List<Position> positions, string resultTab)
         {
-            NetProfit = Position.NetProfit(positions);
-            int winners = positions.Count(p => p.Profit > 0);
+            NetProfit = positions.Sum(p => p.Profit);
+            int n = positions.Count, winners = positions.Count(p => p.Profit > 0);
             _performance.ShowRows(new[]
             {
                 new[] { "Net Profit", NetProfit.Value.ToString("N2") },
-                new[] { "Trades", positions.Count.ToString() },
+                new[] { "Trades", n.ToString() },
                 new[] { "Winning Trades", winners.ToString() },
-                new[] { "Losing Trades", (positions.Count - winners).ToString() },
-                new[] { "Win Rate", positions.Count == 0 ? "" : (100.0 * winners / positions.Count).ToString("F1") + "%" },
-                new[] { "Average Profit", positions.Count == 0 ? "" : (NetProfit.Value / positions.Count).ToString("N2") },
-                new[] { "Largest Winner", positions.Count == 0 ? "" : positions.Max(p => p.Profit).ToString("N2") },
-                new[] { "Largest Loser", positions.Count == 0 ? "" : positions.Min(p => p.Profit).ToString("N2") },
+                new[] { "Losing Trades", (n - winners).ToString() },
+                new[] { "Win Rate", (100.0 * winners / Math.Max(1, n)).ToString("F1") + "%" },
+                new[] { "Average Profit", (NetProfit.Value / Math.Max(1, n)).ToString("N2") },
                 new[] { "Open Positions", positions.Count(p => p.Active).ToString() }
             });
             if (_showResults)
@@ -220,8 +209,8 @@ namespace WealthLabPro
 
         public void RefreshOptimizerViews()
         {
-            if (_optimization != null)
-                _optimization.UpdateRunsRequired();
+            if (Optimization != null)
+                Optimization.UpdateRunsRequired();
         }
 
         public void PositionSizeChanged(string symbol)
@@ -271,7 +260,6 @@ namespace WealthLabPro
             SaveAs();
         }
 
-        /// <summary>Asks a name and saves a copy of the strategy under it in the library's folder.</summary>
         private bool SaveAs()
         {
             if (_strategy == null)
@@ -301,10 +289,9 @@ namespace WealthLabPro
             return SaveStrategy();
         }
 
-        /// <summary>A small dialog of text boxes; null when cancelled.</summary>
         private static string[] Prompt(string title, string[] labels, string[] values)
         {
-            using (Form dlg = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false })
+            using (Form dlg = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent })
             {
                 dlg.ClientSize = new Size(340, 50 + 30 * labels.Length);
                 TextBox[] boxes = new TextBox[labels.Length];
@@ -337,11 +324,11 @@ namespace WealthLabPro
 
         public void EditCopy()
         {
-            if (Tab == "Editor")
+            if (CurrentTabName == "Editor")
                 _editor.Copy();
-            else if (Tab == "Performance")
+            else if (CurrentTabName == "Performance")
                 _performance.CopyToClipboard();
-            else if (Tab == "Chart")
+            else if (CurrentTabName == "Chart")
                 CopyChart();
         }
 
@@ -363,7 +350,6 @@ namespace WealthLabPro
                 _editor.SelectedText = "";
         }
 
-        /// <summary>Selects the next occurrence of the text asked, from the caret on and then from the start.</summary>
         public void EditFind()
         {
             string[] answer = HasEditor ? Prompt("Find", new[] { "Find:" }, new[] { _editor.SelectedText }) : null;
@@ -381,7 +367,6 @@ namespace WealthLabPro
             _editor.ScrollToCaret();
         }
 
-        /// <summary>Replaces every occurrence of the text asked.</summary>
         public void EditFindReplace()
         {
             string[] answer = HasEditor ? Prompt("Find and Replace", new[] { "Find:", "Replace with:" }, new[] { _editor.SelectedText, "" }) : null;
@@ -394,13 +379,13 @@ namespace WealthLabPro
 
         public void Print()
         {
-            if (Tab == "Editor")
+            if (CurrentTabName == "Editor")
                 using (ReportView code = new ReportView(Text))
                 {
                     code.ShowRows(_editor.Lines.Select(l => new[] { l }));
                     code.Print();
                 }
-            else if (Tab == "Performance")
+            else if (CurrentTabName == "Performance")
                 _performance.Print();
             else
                 PrintChart();

@@ -10,7 +10,7 @@ namespace WealthLabPro
     public class StrategyCenterForm : ListForm, IWorkspace
     {
         public StrategyCenterForm()
-            : base("StrategyCenterForm", "Strategy Center", "Strategy", "Data", "Scale", "Net Profit", "Window")
+            : base("StrategyCenterForm", "Strategy Center", "Strategy", "Data", "Scale", "Net Profit")
         {
             Name = "StrategyCenterForm";
             Instance = this;
@@ -30,8 +30,7 @@ namespace WealthLabPro
                 c.Strategy.Name != "" ? c.Strategy.Name : "New Strategy",
                 c.Symbol != "" ? c.Symbol : c.DataSource != null ? c.DataSource.Name : "",
                 c.BarDataScale != null ? c.BarDataScale.ToString() : "",
-                c.NetProfit.HasValue ? c.NetProfit.Value.ToString("N2") : "",
-                m.Text
+                c.NetProfit.HasValue ? c.NetProfit.Value.ToString("N2") : ""
             })));
         }
 

@@ -7,10 +7,7 @@ using WealthLab;
 
 namespace WealthLabPro
 {
-    /// <summary>
-    /// Runs the checked strategies of the library on the chosen data set or symbol, scale, range
-    /// and position size, and lists them ranked by net profit.
-    /// </summary>
+    /// <summary>The checked strategies run on the chosen data, scale, range and size, ranked by net profit.</summary>
     public class StrategyRanking : ListForm, IWorkspace
     {
         private readonly CheckedListBox _strategies = new CheckedListBox { Dock = DockStyle.Left, Width = 180, CheckOnClick = true };
@@ -118,8 +115,8 @@ namespace WealthLabPro
                 Cursor = Cursors.Default;
             }
             int rank = 0;
-            SetRows(results.OrderByDescending(r => Position.NetProfit(r.Item2)).Select(r => new[] { (++rank).ToString(), r.Item1,
-                Position.NetProfit(r.Item2).ToString("N2"), r.Item2.Count.ToString(), r.Item2.Count(p => p.Profit > 0).ToString() }));
+            SetRows(results.OrderByDescending(r => r.Item2.Sum(p => p.Profit)).Select(r => new[] { (++rank).ToString(), r.Item1,
+                r.Item2.Sum(p => p.Profit).ToString("N2"), r.Item2.Count.ToString(), r.Item2.Count(p => p.Profit > 0).ToString() }));
         }
 
         public int SaveWorkspaceItems(List<string> items) { return 1; }

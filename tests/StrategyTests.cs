@@ -16,9 +16,14 @@ namespace WealthLabPro.Tests
     {
         private static readonly EventArgs E = EventArgs.Empty;
 
-        private static ChartForm New(MainForm main, string handler)
+        private static void Do(MainForm main, string handler)
         {
             Harness.Call(main, handler, main, E);
+        }
+
+        private static ChartForm New(MainForm main, string handler)
+        {
+            Do(main, handler);
             return main.ActiveChartWindow;
         }
 
@@ -37,7 +42,7 @@ namespace WealthLabPro.Tests
             get { return MainModule.Instance.DataSources.FindDataSource("Dow 30"); }
         }
 
-        /// <summary>Saves a new code strategy ("Strategy 1") and a new rules strategy ("Strategy 2"), each run on AA.</summary>
+        // Saves a new code strategy ("Strategy 1") and a new rules strategy ("Strategy 2"), each run on AA.
         private static ChartForm[] SaveTwo(MainForm main)
         {
             ChartForm[] forms = { New(main, "mniNewEditor_Click"), null };
@@ -54,7 +59,7 @@ namespace WealthLabPro.Tests
             return Harness.Get<ParameterSlidersContainer>(main, "paramSliders").Controls.OfType<ParameterSlider>().First(s => s.Parameter.Name == name).Track;
         }
 
-        /// <summary>Opens Open Strategy, checks the named strategies and presses OK; gives the names it listed.</summary>
+        // Opens Open Strategy, checks the named strategies and presses OK; gives the names it listed.
         private static List<string> OpenChecked(MainForm main, params string[] names)
         {
             Timer watcher = (Timer)typeof(Harness).GetField("_watcher", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -77,7 +82,7 @@ namespace WealthLabPro.Tests
                     f.DialogResult = DialogResult.OK;
                 };
                 t.Start();
-                Harness.Call(main, "mniOpenStrategy_Click", main, E);
+                Do(main, "mniOpenStrategy_Click");
             }
             return listed;
         }
@@ -149,12 +154,12 @@ namespace WealthLabPro.Tests
             ChartForm cf = New(main, "mniNewEditor_Click");
             cf.SaveStrategy();
             Harness.Get<TextBox>(cf, "_editor").Text = cf.EditorCode.Replace("Fast Period", "Quick Period");
-            Harness.Call(main, "btnSaveAs_Click", main, E);
+            Do(main, "btnSaveAs_Click");
             Assert.AreEqual("Strategy 2", cf.Strategy.Name);
             StringAssert.Contains("Quick Period", File.ReadAllText(FileOf("Strategy 2")));
             StringAssert.DoesNotContain("Quick Period", File.ReadAllText(FileOf("Strategy 1")));
             Harness.Answer = DialogResult.Yes;
-            Harness.Call(main, "mniSetTemplate_Click", main, E);
+            Do(main, "mniSetTemplate_Click");
             Harness.Answer = DialogResult.OK;
             StringAssert.Contains("Quick Period", New(main, "mniNewEditor_Click").EditorCode);
         }
@@ -213,20 +218,20 @@ namespace WealthLabPro.Tests
             ChartForm cf = New(main, "mniNewEditor_Click");
             TextBox editor = Harness.Get<TextBox>(cf, "_editor");
             string code = editor.Text;
-            Harness.Call(main, "mniSelectAll_Click", main, E);
-            Harness.Call(main, "mniCut_Click", main, E);
+            Do(main, "mniSelectAll_Click");
+            Do(main, "mniCut_Click");
             Assert.AreEqual("", editor.Text);
-            Harness.Call(main, "mniPaste_Click", main, E);
+            Do(main, "mniPaste_Click");
             Assert.AreEqual(code, editor.Text);
             int first = code.IndexOf("OpenPositions");
             editor.Select(first, "OpenPositions".Length);
-            Harness.Call(main, "mniFind_Click", main, E);
+            Do(main, "mniFind_Click");
             Assert.AreEqual(code.IndexOf("OpenPositions", first + 1), editor.SelectionStart);
             editor.Select(code.IndexOf("Slow Period"), "Slow Period".Length);
-            Harness.Call(main, "mniDelete_Click", main, E);
+            Do(main, "mniDelete_Click");
             StringAssert.DoesNotContain("Slow Period", editor.Text);
             editor.Select(editor.Text.IndexOf("Fast Average"), "Fast Average".Length);
-            Harness.Call(main, "mniFindReplace_Click", main, E);
+            Do(main, "mniFindReplace_Click");
             StringAssert.DoesNotContain("Fast Average", editor.Text);
             editor.Text = code.Replace("Bars.Count", "Bars.Cnt");
             Harness.Click(main, "btnGo");
@@ -250,7 +255,7 @@ namespace WealthLabPro.Tests
         {
             MainForm main = Harness.Start();
             SaveTwo(main);
-            Harness.Call(main, "btnStrategyRanking_Click", main, E);
+            Do(main, "btnStrategyRanking_Click");
             StrategyRanking sr = (StrategyRanking)main.ActiveMdiChild;
             CheckedListBox list = Harness.Get<CheckedListBox>(sr, "_strategies");
             for (int i = 0; i < list.Items.Count; i++)
@@ -261,14 +266,14 @@ namespace WealthLabPro.Tests
             CollectionAssert.AreEquivalent(new[] { "Strategy 1", "Strategy 2" }, rows.Select(r => r[1]));
             Assert.That(double.Parse(rows[0][2]), Is.GreaterThanOrEqualTo(double.Parse(rows[1][2])));
             Harness.Get<BarDataRangeSelecter>(main, "dataRange").DataRange = new DataRange(60);
-            Harness.Call(main, "dataRange_DataRangeChanged", main, E);
+            Do(main, "dataRange_DataRangeChanged");
             Harness.Get<PositionSizeSelecter>(main, "posSize").PositionSize = new PositionSize(PosSizeMode.Shares, 50);
-            Harness.Call(main, "posSize_PositionSizeChanged", main, E);
+            Do(main, "posSize_PositionSizeChanged");
             main.ChangeScale(BarScale.Weekly, 0);
             Assert.AreEqual("60/50 shares/Weekly", sr.DataRange.RecentBars + "/" + sr.PositionSize + "/" + sr.BarDataScale);
             New(main, "mniNewChart_Click");
             Harness.Get<BarDataRangeSelecter>(main, "dataRange").DataRange = new DataRange(0);
-            Harness.Call(main, "dataRange_DataRangeChanged", main, E);
+            Do(main, "dataRange_DataRangeChanged");
             Harness.Call(main, "treeDataSources_SymbolSelected", main, new DataSourceSymbolEventArgs(Dow, "GE"));
             sr.Activate();
             Harness.Pump();
@@ -284,13 +289,13 @@ namespace WealthLabPro.Tests
             MainForm main = Harness.Start();
             ChartForm cf = New(main, "mniNewEditor_Click");
             Harness.Click(main, "btnGo");
-            Harness.Call(main, "btnStrategyCenter_Click", main, E);
+            Do(main, "btnStrategyCenter_Click");
             StrategyCenterForm sc = StrategyCenterForm.Instance;
-            CollectionAssert.AreEqual(new[] { "New Strategy", "AA", "Daily", Harness.Get<double?>(cf, "NetProfit").Value.ToString("N2"), main.Text }, sc.Rows.Single());
-            Harness.Call(main, "btnStrategyCenter_Click", main, E);
-            Harness.Call(main, "mniNewWorkspace_Click", main, E);
+            CollectionAssert.AreEqual(new[] { "New Strategy", "AA", "Daily", Harness.Get<double?>(cf, "NetProfit").Value.ToString("N2") }, sc.Rows.Single());
+            Do(main, "btnStrategyCenter_Click");
+            Do(main, "mniNewWorkspace_Click");
             MainForm second = MainModule.MainForms.First(m => m != main);
-            Harness.Call(second, "btnStrategyCenter_Click", second, E);
+            Do(second, "btnStrategyCenter_Click");
             Assert.AreSame(sc, StrategyCenterForm.Instance);
             Assert.AreSame(main, sc.MdiParent);
             Assert.AreEqual(1, Application.OpenForms.OfType<StrategyCenterForm>().Count());
@@ -304,7 +309,7 @@ namespace WealthLabPro.Tests
             foreach (string open in new[] { "btnStrategyRanking_Click", "btnStrategyCenter_Click" })
             {
                 Harness.Call(main, open, main, E);
-                Harness.Call(main, "mniCopy_Click", main, E);
+                Do(main, "mniCopy_Click");
                 ListForm list = (ListForm)main.ActiveMdiChild;
                 Assert.AreEqual(list.Rows.Select(r => string.Join("\t", r)), Clipboard.GetText().Split('\n').Skip(1).Select(l => l.TrimEnd('\r')));
                 Assert.IsTrue(Harness.Get<ToolStripMenuItem>(main, "mniPrint").Enabled);

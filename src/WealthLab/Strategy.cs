@@ -43,7 +43,6 @@ namespace WealthLab
         public string ID { get; set; }
         public string Description { get; set; }
 
-        /// <summary>The saved parameter values separated by ';', or "" when none are saved.</summary>
         public string ParameterValues { get; set; }
 
         public Strategy Clone()
@@ -151,7 +150,6 @@ namespace WealthLab
         public double Stop { get; private set; }
         public double Step { get; private set; }
 
-        /// <summary>The number of values from Start to Stop by Step.</summary>
         public int Steps
         {
             get { return (int)Math.Floor((Stop - Start) / Step + 1e-9) + 1; }
@@ -166,7 +164,6 @@ namespace WealthLab
     /// <summary>A long position; an open one is valued at the last close of its run.</summary>
     public class Position
     {
-        public string Symbol;
         public int EntryBar, ExitBar = -1, Shares;
         public double EntryPrice, ExitPrice;
 
@@ -179,18 +176,12 @@ namespace WealthLab
         {
             get { return (ExitPrice - EntryPrice) * Shares; }
         }
-
-        public static double NetProfit(IEnumerable<Position> positions)
-        {
-            return positions.Sum(p => p.Profit);
-        }
     }
 
     /// <summary>The base of strategy code: Execute trades on Bars with the calls below.</summary>
     public abstract class WealthScript
     {
-        public const string TemplateCode = @"using System;
-using System.Drawing;
+        public const string TemplateCode = @"using System.Drawing;
 using WealthLab;
 
 public class MovingAverageCrossover : WealthScript
@@ -232,7 +223,6 @@ public class MovingAverageCrossover : WealthScript
         public Bars Bars { get; private set; }
         public PositionSize Size { get; private set; }
 
-        /// <summary>Where PrintDebug lines go; nowhere when null.</summary>
         public Action<string> DebugHandler { get; set; }
 
         public List<Position> OpenPositions
@@ -268,12 +258,11 @@ public class MovingAverageCrossover : WealthScript
             int shares = Size.Shares(Bars.Open[bar], equity);
             if (shares <= 0)
                 return null;
-            Position p = new Position { Symbol = Bars.Symbol, EntryBar = bar, EntryPrice = Bars.Open[bar], ExitPrice = Bars.Open[bar], Shares = shares };
+            Position p = new Position { EntryBar = bar, EntryPrice = Bars.Open[bar], ExitPrice = Bars.Open[bar], Shares = shares };
             Positions.Add(p);
             return p;
         }
 
-        /// <summary>Sells the position at the open of the bar.</summary>
         public void ClosePosition(Position p, int bar)
         {
             p.ExitBar = bar;
@@ -291,7 +280,6 @@ public class MovingAverageCrossover : WealthScript
                 DebugHandler(line);
         }
 
-        /// <summary>Simple moving average; NaN before the first full period.</summary>
         public static double[] MovingAverage(IList<double> series, int period)
         {
             double[] result = new double[series.Count];
@@ -304,7 +292,6 @@ public class MovingAverageCrossover : WealthScript
             return result;
         }
 
-        /// <summary>Exponential moving average seeded with the first value; NaN before the first full period.</summary>
         public static double[] ExponentialAverage(IList<double> series, int period)
         {
             double[] result = new double[series.Count];
@@ -439,7 +426,6 @@ public class MovingAverageCrossover : WealthScript
             ws.Run(bars, size);
         }
 
-        /// <summary>Runs on each symbol of the data set that has data; gives all the positions.</summary>
         public List<Position> Execute(WealthScript ws, DataSource ds, BarDataScale scale, DataRange range, PositionSize size)
         {
             List<Position> all = new List<Position>();
