@@ -291,7 +291,7 @@ namespace WealthLabPro
 
         private static string[] Prompt(string title, string[] labels, string[] values)
         {
-            using (Form dlg = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, StartPosition = FormStartPosition.CenterParent })
+            using (Form dlg = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
             {
                 dlg.ClientSize = new Size(340, 50 + 30 * labels.Length);
                 TextBox[] boxes = new TextBox[labels.Length];

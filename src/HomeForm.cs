@@ -28,10 +28,15 @@ namespace WealthLabPro
 
         public static HomeForm Instance { get; private set; }
 
-        protected override void OnActivated(EventArgs e)
+        // Refreshed whenever it becomes the active child (Mono raises no Activated for MDI children).
+        protected override void OnLoad(EventArgs e)
         {
-            SetRows(MainModule.Instance.RecentStrategies.ConvertAll(s => new[] { s }));
-            base.OnActivated(e);
+            MdiParent.MdiChildActivate += delegate
+            {
+                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
+                    SetRows(MainModule.Instance.RecentStrategies.ConvertAll(s => new[] { s }));
+            };
+            base.OnLoad(e);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -34,16 +34,14 @@ namespace WealthLabPro
             })));
         }
 
-        protected override void OnShown(EventArgs e)
+        protected override void OnLoad(EventArgs e)
         {
-            RefreshList();
-            base.OnShown(e);
-        }
-
-        protected override void OnActivated(EventArgs e)
-        {
-            RefreshList();
-            base.OnActivated(e);
+            MdiParent.MdiChildActivate += delegate
+            {
+                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
+                    RefreshList();
+            };
+            base.OnLoad(e);
         }
 
         public int SaveWorkspaceItems(List<string> items) { return 1; }

@@ -21,7 +21,6 @@ namespace WealthLabPro
         {
             Symbol = "";
             Controls.Add(_strategies);
-            FillStrategies();
         }
 
         public int BarInterval { set { BarDataScale = new BarDataScale(_scale.Scale, value); } }
@@ -62,7 +61,6 @@ namespace WealthLabPro
                 return;
             DataSet = ds;
             Symbol = symbol ?? "";
-            Text = "Strategy Ranking - " + (MultiSymbolMode ? ds.Name : Symbol);
         }
 
         private void FillStrategies()
@@ -73,10 +71,14 @@ namespace WealthLabPro
                 _strategies.Items.Add(s.Name, checkedNames.Contains(s.Name));
         }
 
-        protected override void OnActivated(EventArgs e)
+        protected override void OnLoad(EventArgs e)
         {
-            FillStrategies();
-            base.OnActivated(e);
+            MdiParent.MdiChildActivate += delegate
+            {
+                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
+                    FillStrategies();
+            };
+            base.OnLoad(e);
         }
 
         public void ExecuteRankings()

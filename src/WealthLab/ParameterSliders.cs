@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace WealthLab
@@ -15,21 +14,18 @@ namespace WealthLab
             Height = 60;
             Dock = DockStyle.Top;
             _label.Dock = DockStyle.Top;
-            Track = new TrackBar { Dock = DockStyle.Top, Minimum = 0, Maximum = parameter.Steps - 1, TickStyle = TickStyle.None };
+            Track = new TrackBar { Dock = DockStyle.Top, Maximum = parameter.Steps - 1, TickStyle = TickStyle.None };
             Track.Value = Math.Max(0, Math.Min(Track.Maximum, (int)Math.Round((parameter.Value - parameter.Start) / parameter.Step)));
             Track.ValueChanged += delegate
             {
                 Parameter.Value = Parameter.Start + Track.Value * Parameter.Step;
                 ShowValue();
-                if (ValueChanged != null)
-                    ValueChanged(this, EventArgs.Empty);
             };
             Controls.Add(Track);
             Controls.Add(_label);
             ShowValue();
         }
 
-        public event EventHandler ValueChanged;
         public StrategyParameter Parameter { get; private set; }
         public TrackBar Track { get; private set; }
 
@@ -42,27 +38,21 @@ namespace WealthLab
     /// <summary>One slider per parameter of the script; raises SliderValueChanged with the moved slider as sender.</summary>
     public class ParameterSlidersContainer : Control
     {
-        private WealthScript _script;
-
         public event EventHandler SliderValueChanged;
 
         public WealthScript WealthScript
         {
-            get { return _script; }
             set
             {
-                _script = value;
-                SuspendLayout();
                 while (Controls.Count > 0)
                     Controls[0].Dispose();
                 if (value != null)
                     for (int i = value.Parameters.Count - 1; i >= 0; i--)
                     {
                         ParameterSlider slider = new ParameterSlider(value.Parameters[i]);
-                        slider.ValueChanged += (sender, e) => { if (SliderValueChanged != null) SliderValueChanged(sender, e); };
+                        slider.Track.ValueChanged += (sender, e) => { if (SliderValueChanged != null) SliderValueChanged(slider, e); };
                         Controls.Add(slider);
                     }
-                ResumeLayout();
             }
         }
     }
