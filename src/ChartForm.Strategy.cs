@@ -202,6 +202,8 @@ namespace WealthLabPro
                 Tabs.SelectedTab = Tabs.TabPages[resultTab];
             _sliderRun = false;
             RefreshOptimizerViews();
+            if (StrategyCenterForm.Instance != null)
+                StrategyCenterForm.Instance.RefreshList();
             MainForm main = MdiParent as MainForm;
             if (main != null)
                 main.ExecuteCompleted();

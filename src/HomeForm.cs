@@ -14,6 +14,7 @@ namespace WealthLabPro
             Name = "HomeForm";
             Instance = this;
             List.Columns[0].Width = 300;
+            ShowRecent();
             List.DoubleClick += delegate
             {
                 if (List.SelectedItems.Count == 0)
@@ -28,15 +29,9 @@ namespace WealthLabPro
 
         public static HomeForm Instance { get; private set; }
 
-        // Refreshed whenever it becomes the active child (Mono raises no Activated for MDI children).
-        protected override void OnLoad(EventArgs e)
+        internal void ShowRecent()
         {
-            MdiParent.MdiChildActivate += delegate
-            {
-                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
-                    SetRows(MainModule.Instance.RecentStrategies.ConvertAll(s => new[] { s }));
-            };
-            base.OnLoad(e);
+            SetRows(MainModule.Instance.RecentStrategies.ConvertAll(s => new[] { s }));
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

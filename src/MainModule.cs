@@ -138,6 +138,8 @@ namespace WealthLabPro
             recent.Remove(s.Name);
             recent.Insert(0, s.Name);
             Settings.Set("RecentStrategies", string.Join("|", recent.Take(10)));
+            if (HomeForm.Instance != null)
+                HomeForm.Instance.ShowRecent();
         }
 
         /// <summary>Menu items of the plug-ins beside the program.</summary>

@@ -23,7 +23,7 @@ namespace WealthLabPro
             Text = "Strategy Center - " + mode + " Trading";
         }
 
-        private void RefreshList()
+        internal void RefreshList()
         {
             SetRows(MainModule.MainForms.SelectMany(m => m.MdiChildren.OfType<ChartForm>().Where(c => c.Strategy != null).Select(c => new[]
             {
@@ -38,7 +38,7 @@ namespace WealthLabPro
         {
             MdiParent.MdiChildActivate += delegate
             {
-                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
+                if (!IsDisposed)
                     RefreshList();
             };
             base.OnLoad(e);

@@ -75,7 +75,7 @@ namespace WealthLabPro
         {
             MdiParent.MdiChildActivate += delegate
             {
-                if (MdiParent != null && MdiParent.ActiveMdiChild == this)
+                if (!IsDisposed)
                     FillStrategies();
             };
             base.OnLoad(e);

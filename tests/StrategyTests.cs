@@ -142,6 +142,7 @@ namespace WealthLabPro.Tests
             main = Harness.Start(false);
             CollectionAssert.AreEquivalent(new[] { "Strategy 1", "Strategy 2" }, OpenChecked(main, "Strategy 1", "Strategy 2"));
             CollectionAssert.AreEquivalent(new[] { "Strategy 1", "Strategy 2" }, main.MdiChildren.OfType<ChartForm>().Select(c => c.Strategy.Name));
+            CollectionAssert.AreEqual(new[] { "Strategy 2", "Strategy 1" }, HomeForm.Instance.Rows.Select(r => r[0]));
             File.Delete(FileOf("Strategy 1"));
             OpenChecked(main, "Strategy 1");
             Assert.That(Harness.Dialogs, Has.Some.Contains("Could not open the Strategy: \"Strategy 1\""));
