@@ -13,6 +13,7 @@ namespace WealthLabPro
         {
             if (disposing && (components != null))
                 components.Dispose();
+            Application.Idle -= MainForm_Idle;
             base.Dispose(disposing);
         }
 
@@ -377,6 +378,7 @@ namespace WealthLabPro
                 toolbarDrawing, splitter, pnlTree, pnlTrade, toolbar, toolbarNav, status, menuMain });
             Load += MainForm_Load;
             MdiChildActivate += MainForm_MdiChildActivate;
+            Application.Idle += MainForm_Idle;
             FormClosing += MainForm_FormClosing;
             FormClosed += MainForm_FormClosed;
             Activated += MainForm_Activated;

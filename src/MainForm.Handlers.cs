@@ -9,6 +9,20 @@ namespace WealthLabPro
     /// </summary>
     public partial class MainForm
     {
+        private Form _activeChildSeen;
+
+        /// <summary>
+        /// Mono raises no MdiChildActivate when a click or BringToFront activates a child, so the
+        /// handler also runs when the message loop finds another child active.
+        /// </summary>
+        private void MainForm_Idle(object sender, EventArgs e)
+        {
+            if (ActiveMdiChild == _activeChildSeen || IsDisposed)
+                return;
+            _activeChildSeen = ActiveMdiChild;
+            MainForm_MdiChildActivate(this, EventArgs.Empty);
+        }
+
         private static void Tampered()
         {
             Environment.Exit(1);

@@ -92,6 +92,7 @@ namespace WealthLabPro.Tests
             do
             {
                 Application.DoEvents();
+                Application.RaiseIdle(EventArgs.Empty); // as the program's message loop does
                 Thread.Sleep(10);
             }
             while (DateTime.Now < end);

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using NUnit.Framework;
+using WealthLab;
 
 namespace WealthLabPro.Tests
 {
@@ -78,6 +79,22 @@ namespace WealthLabPro.Tests
             Assert.AreNotEqual(first.Top, second.Top);
         }
     
+        [Test]
+        public void ChildBroughtForwardSetsTheDataPanel()
+        {
+            MainForm form = Harness.Start();
+            ChartForm first = form.CreateChartWindow(true);
+            form.SelectTreeNode(first.DataSource, "GE");
+            form.CreateChartWindow(false);
+            form.SelectTreeNode(first.DataSource, "IBM");
+            Harness.Pump();
+            Assert.AreEqual("IBM", form.Symbol);
+            first.BringToFront();
+            Harness.Pump();
+            Assert.AreSame(first, form.ActiveChartWindow);
+            Assert.AreEqual("GE", form.Symbol);
+        }
+
         [Test]
         public void ExitClosesTheProgram()
         {
