@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -343,21 +342,12 @@ namespace WealthLabPro
         internal void PrintChart()
         {
             using (Bitmap picture = ChartPicture())
-            using (PrintDocument doc = new PrintDocument())
-            using (PrintPreviewDialog preview = new PrintPreviewDialog())
-            {
-                doc.DocumentName = Text;
-                if (MyMainForm != null)
-                    doc.DefaultPageSettings = MyMainForm.DefaultPageSettings;
-                doc.PrintPage += (sender, e) =>
+                ListForm.PrintPreview(Text, MyMainForm, (sender, e) =>
                 {
                     Rectangle m = e.MarginBounds;
                     float scale = Math.Min((float)m.Width / picture.Width, (float)m.Height / picture.Height);
                     e.Graphics.DrawImage(picture, m.Left, m.Top, picture.Width * scale, picture.Height * scale);
-                };
-                preview.Document = doc;
-                preview.ShowDialog();
-            }
+                });
         }
 
         public int SaveWorkspaceItems(List<string> items)

@@ -67,20 +67,27 @@ namespace WealthLabPro
         {
             List<string> lines = Lines.ToList();
             int next = 0;
+            PrintPreview(Text, MyMainForm, (sender, e) =>
+            {
+                float y = e.MarginBounds.Top;
+                for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
+                    e.Graphics.DrawString(lines[next].Replace("\t", "    "), Font, Brushes.Black, e.MarginBounds.Left, y);
+                e.HasMorePages = next < lines.Count;
+            }, (sender, e) => next = 0);
+        }
+
+        /// <summary>Opens the print preview of a document drawn by printPage, on the main window's page settings.</summary>
+        internal static void PrintPreview(string name, MainForm main, PrintPageEventHandler printPage, PrintEventHandler beginPrint = null)
+        {
             using (PrintDocument doc = new PrintDocument())
             using (PrintPreviewDialog preview = new PrintPreviewDialog())
             {
-                doc.DocumentName = Text;
-                if (MyMainForm != null)
-                    doc.DefaultPageSettings = MyMainForm.DefaultPageSettings;
-                doc.PrintPage += (sender, e) =>
-                {
-                    float y = e.MarginBounds.Top;
-                    for (; next < lines.Count && y < e.MarginBounds.Bottom; next++, y += Font.Height)
-                        e.Graphics.DrawString(lines[next].Replace("\t", "    "), Font, Brushes.Black, e.MarginBounds.Left, y);
-                    e.HasMorePages = next < lines.Count;
-                };
-                doc.BeginPrint += (sender, e) => next = 0;
+                doc.DocumentName = name;
+                if (main != null)
+                    doc.DefaultPageSettings = main.DefaultPageSettings;
+                doc.PrintPage += printPage;
+                if (beginPrint != null)
+                    doc.BeginPrint += beginPrint;
                 preview.Document = doc;
                 preview.ShowDialog();
             }
