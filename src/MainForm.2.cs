@@ -240,7 +240,7 @@ namespace WealthLabPro
             }
 
             // Runs for both login and logout so the trade ticket matches the new state.
-            SetTradeTicketState(loggedIn);
+            SetTradeTicketState();
 
             foreach (Form form in MdiChildren)
             {

@@ -38,6 +38,14 @@ namespace WealthLabPro
             mniDataWindow.Checked = btnDataWindow.Checked;
         }
 
+        /// <summary>Brings the trade ticket's own controls into the sign-in state; the View menu keeps its visibility.</summary>
+        private void SetTradeTicketState()
+        {
+            AuthenticationProvider auth = MainModule.Instance.AuthProvider;
+            btnLoginTradeTicket.Text = auth.IsAuthenticated ? auth.LoggedInPhrase : auth.LoginPhrase;
+            enablePlaceButtons(this, EventArgs.Empty);
+        }
+
         private void cmbAccount_SelectedIndexChanged(object sender, EventArgs e)
         {
             accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);

@@ -1,5 +1,6 @@
 // Stand-in for the broker (WealthLab.BrokerProvider): a paper broker in memory. Accounts, routes, order
-// types and TIFs come from Accounts.txt beside the program; orders fill at the last close of the local bars.
+// types and TIFs come from Accounts.txt beside the program; orders fill at the last close of the local bars
+// when their limit or stop price allows it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -93,12 +94,19 @@ namespace WealthLab
             return LegacyQuote.FromLocalData(_data, symbol);
         }
 
-        /// <summary>Fills the order at the last close: the shares join the account's position, the cash pays for them.</summary>
+        /// <summary>
+        /// Fills the order at the last close once a limit or stop price allows it: the shares join the account's
+        /// position, the cash pays for them. Returns the fill price, or NaN while the order cannot fill yet.
+        /// </summary>
         public double PlaceOrder(Alert alert)
         {
             Account account = Accounts.First(a => a.AccountNumber == alert.Account);
             double price = GetQuote(alert.Symbol).Price;
-            int shares = alert.AlertType == TradeType.Buy || alert.AlertType == TradeType.Cover ? alert.Shares : -alert.Shares;
+            bool buying = alert.AlertType == TradeType.Buy || alert.AlertType == TradeType.Cover;
+            if ((alert.OrderType == OrderType.Limit && (buying ? price > alert.Price : price < alert.Price))
+                || (alert.OrderType == OrderType.Stop && (buying ? price < alert.Price : price > alert.Price)))
+                return double.NaN;
+            int shares = buying ? alert.Shares : -alert.Shares;
             int held;
             account.Positions.TryGetValue(alert.Symbol, out held);
             account.Positions[alert.Symbol] = held + shares;

@@ -48,8 +48,8 @@ namespace WealthLabPro.Tests
             }
             Harness.Click(form, "mniNavIcons");
             Assert.AreEqual(ToolStripItemDisplayStyle.ImageAndText, Harness.Get<ToolStripItem>(form, "btnHome").DisplayStyle);
+            Assert.IsTrue(Harness.Get<Panel>(form, "pnlTrade").Visible, "ShowTradeTicket is on by default");
             Harness.Click(form, "mniViewTradeTicket");
-            bool ticketShown = Harness.Get<Panel>(form, "pnlTrade").Visible;
             Harness.CloseAll();
 
             form = Harness.Start(false);
@@ -59,7 +59,14 @@ namespace WealthLabPro.Tests
                 Assert.IsFalse(Harness.Get<Control>(form, toggles[i, 1]).Visible, toggles[i, 1]);
             }
             Assert.IsTrue(Harness.Get<ToolStripMenuItem>(form, "mniNavIcons").Checked);
-            Assert.AreEqual(ticketShown, MainModule.Instance.Settings.Get("ShowTradeTicket", true));
+            Assert.IsFalse(Harness.Get<Panel>(form, "pnlTrade").Visible);
+            Harness.Click(form, "btnLogin");
+            Assert.IsFalse(Harness.Get<Panel>(form, "pnlTrade").Visible, "signing in keeps a hidden ticket hidden");
+            Assert.AreEqual("Log Out", Harness.Get<Button>(form, "btnLoginTradeTicket").Text);
+            Harness.Click(form, "mniViewTradeTicket");
+            Harness.CloseAll();
+            form = Harness.Start(false);
+            Assert.IsTrue(Harness.Get<Panel>(form, "pnlTrade").Visible);
         }
 
         [Test]

@@ -131,8 +131,19 @@ namespace WealthLabPro.Tests
             StringAssert.StartsWith("Rejected: No data for symbol ZZZ", MainModule.Instance.TradeManager.Alerts.Last().Status);
             Assert.AreEqual("Active Orders: 0", Status(form, "statusActive"));
 
+            FillTicket(form, "Buy", "AA", "100");
+            Get<ComboBox>(form, "cmbTradeOrder").SelectedItem = "Limit";
+            Get<TextBox>(form, "numTradePrice").Text = "1";
+            Harness.Click(form, "btnPlaceOrder");
+            Assert.AreEqual("Working", MainModule.Instance.TradeManager.Alerts.Last().Status, "a limit below the last close waits");
+            Assert.IsFalse(account.Positions.ContainsKey("AA"));
+            Assert.AreEqual("Active Orders: 1", Status(form, "statusActive"));
+            Get<TextBox>(form, "numTradePrice").Text = "27";
+            Harness.Click(form, "btnPlaceOrder");
+            Assert.AreEqual("Filled at " + 26.98.ToString("N2"), MainModule.Instance.TradeManager.Alerts.Last().Status);
+
             Harness.Click(form, "btnLogin");
-            Harness.Call(form, "btnTradePlace_Click", form, EventArgs.Empty);
+            Harness.Click(form, "btnPlaceOrder");
             Assert.AreEqual("Rejected: not signed in", MainModule.Instance.TradeManager.Alerts.Last().Status);
         }
 

@@ -167,7 +167,6 @@ namespace WealthLabPro.Tests
             form.CreateDataManager().SetBounds(10, 20, 300, 200);
             Click(form, "btnDataWindow");
             DataWindowForm.Instance.SetBounds(50, 60, 200, 250);
-            Click(form, "mniViewTradeTicket");
             Call(form, "btnDockDown_Click", form, EventArgs.Empty);
             Call(form, "SaveWorkspace", Ws("Mine"));
             string[] lines = File.ReadAllLines(Ws("Mine"));

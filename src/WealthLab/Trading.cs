@@ -50,6 +50,7 @@ namespace WealthLab
     public class TradeManager
     {
         private const string Staged = "Staged";
+        private const string Working = "Working";
 
         public List<Alert> Alerts { get; } = new List<Alert>();
 
@@ -60,7 +61,7 @@ namespace WealthLab
 
         public int ActiveOrderCount
         {
-            get { return Alerts.Count(a => a.Status == Staged); }
+            get { return Alerts.Count(a => a.Status == Staged || a.Status == Working); }
         }
 
         public void AddAlert(Alert alert, bool place, bool autoTrade)
@@ -83,7 +84,8 @@ namespace WealthLab
                 return "Rejected: not signed in";
             try
             {
-                return "Filled at " + MainModule.Instance.BrokerProvider.PlaceOrder(alert).ToString("N2");
+                double price = MainModule.Instance.BrokerProvider.PlaceOrder(alert);
+                return double.IsNaN(price) ? Working : "Filled at " + price.ToString("N2");
             }
             catch (Exception exc)
             {
