@@ -45,6 +45,9 @@ namespace WealthLabPro
             Chart.DrawingObjects = _drawings;
             Chart.ObjectDrawn += (sender, e) => EndDrawing();
             Chart.MouseMove += Chart_MouseMove;
+            Chart.AllowDrop = true;
+            Chart.DragOver += (sender, e) => e.Effect = e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.Copy : DragDropEffects.None;
+            Chart.DragDrop += Chart_DragDrop;
             _link.Text = "Link";
             _link.Dock = DockStyle.Top;
             Tabs.TabPages["Chart"].Controls.Add(Chart);
@@ -244,6 +247,14 @@ namespace WealthLabPro
             int bar = Chart.BarAt(e.X);
             if (bar >= 0 && DataWindowForm.Instance != null && MyMainForm != null && MyMainForm.ActiveChartWindow == this)
                 DataWindowForm.Instance.ShowBar(Chart.Bars, bar);
+        }
+
+        /// <summary>A data set or symbol dropped from the data tree loads as selecting it with this chart active does.</summary>
+        private void Chart_DragDrop(object sender, DragEventArgs e)
+        {
+            TreeNode node = (TreeNode)e.Data.GetData(typeof(TreeNode));
+            Activate();
+            MyMainForm.SelectTreeNode((DataSource)node.Tag, node.Level == 0 ? null : node.Text);
         }
 
         private void EndDrawing()

@@ -9,8 +9,13 @@ namespace WealthLabPro
     // Designer part of MainForm, written compactly with the small helpers at the end.
     public partial class MainForm
     {
+        private bool _formClosedRaised;
+
         protected override void Dispose(bool disposing)
         {
+            // Mono's Application.Exit closes the forms without raising FormClosed: its closing work runs here then.
+            if (disposing && !_formClosedRaised)
+                MainForm_FormClosed(this, new FormClosedEventArgs(CloseReason.ApplicationExitCall));
             if (disposing && (components != null))
                 components.Dispose();
             Application.Idle -= MainForm_Idle;
@@ -145,6 +150,7 @@ namespace WealthLabPro
             menuMain = new MenuStrip { Dock = DockStyle.Top };
             menuMain.Items.AddRange(new ToolStripItem[] {
                 mniFile, mniEdit, mniView, mniWorkspaces, mniTools, mniWindow, mniHelp });
+            mniEdit.Enabled = mniPrint.Enabled = false; // as EnableEditAndPrintMenu leaves them with no child window
 
             // Chart toolbar. Tag "*": always shown, "CS": charts and strategies, "S": strategies;
             // the style buttons get a ChartStyle Tag in MainForm_Load.
@@ -381,6 +387,7 @@ namespace WealthLabPro
             Application.Idle += MainForm_Idle;
             FormClosing += MainForm_FormClosing;
             FormClosed += MainForm_FormClosed;
+            FormClosed += delegate { _formClosedRaised = true; };
             Activated += MainForm_Activated;
             KeyDown += MainForm_KeyDown;
             ResumeLayout(false);

@@ -13,14 +13,14 @@ namespace WealthLabPro
 
         /// <summary>
         /// Mono raises no MdiChildActivate when a click or BringToFront activates a child, so the
-        /// handler also runs when the message loop finds another child active.
+        /// event is also raised, for every listener, when the message loop finds another child active.
         /// </summary>
         private void MainForm_Idle(object sender, EventArgs e)
         {
             if (ActiveMdiChild == _activeChildSeen || IsDisposed)
                 return;
             _activeChildSeen = ActiveMdiChild;
-            MainForm_MdiChildActivate(this, EventArgs.Empty);
+            OnMdiChildActivate(EventArgs.Empty);
         }
 
         private static void Tampered()

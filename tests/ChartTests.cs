@@ -103,6 +103,22 @@ namespace WealthLabPro.Tests
         }
 
         [Test]
+        public void TreeNodeDroppedOnAChartLoadsThere()
+        {
+            MainForm f = Harness.Start();
+            ChartForm first = NewChart(f), second = NewChart(f);
+            TreeNode dow = Harness.Get<DataSourceTreeView>(f, "treeDataSources").Nodes[0];
+            foreach (TreeNode node in new[] { dow.Nodes[1], dow })
+            {
+                Harness.Call(first, "Chart_DragDrop", ChartOf(first), new DragEventArgs(new DataObject(node), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.AreSame(first, f.ActiveChartWindow);
+                Assert.AreEqual(node.Level == 0 ? "" : "GE", first.Symbol);
+            }
+            Assert.IsTrue(first.MultiSymbolMode);
+            Assert.AreEqual("AA", second.Symbol);
+        }
+
+        [Test]
         public void StyleSpacingAxisAndToggles()
         {
             MainForm f = Harness.Start();

@@ -10,7 +10,7 @@ namespace WealthLabPro.Tests
     public class StartTests
     {
         [Test]
-        public void StartOpensMainWindowAndRestoresPlacementOnNextStart()
+        public void StartOpensMainWindowAndExitSavesPlacementForNextStart()
         {
             MainForm form = Harness.Start();
             Rectangle screen = Screen.PrimaryScreen.Bounds;
@@ -25,7 +25,10 @@ namespace WealthLabPro.Tests
             form.WindowState = FormWindowState.Normal;
             form.SetBounds(20, 30, 700, 500);
             Harness.Get<Panel>(form, "pnlTree").Width = 222;
-            Harness.CloseAll();
+            form.CreateChartWindow(false);
+            Harness.Click(form, "mniExit");
+            Assert.IsTrue(form.IsDisposed);
+            Assert.AreEqual(0, Application.OpenForms.Count);
 
             form = Harness.Start(false);
             Assert.AreEqual(new Rectangle(20, 30, 700, 500), form.Bounds);
@@ -100,16 +103,6 @@ namespace WealthLabPro.Tests
             Harness.Pump();
             Assert.AreSame(first, form.ActiveChartWindow);
             Assert.AreEqual("GE", form.Symbol);
-        }
-
-        [Test]
-        public void ExitClosesTheProgram()
-        {
-            MainForm form = Harness.Start();
-            form.CreateChartWindow(false);
-            Harness.Click(form, "mniExit");
-            Assert.IsTrue(form.IsDisposed);
-            Assert.AreEqual(0, Application.OpenForms.Count);
         }
     }
 }

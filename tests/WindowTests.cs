@@ -268,8 +268,11 @@ namespace WealthLabPro.Tests
         [Test]
         public void EditAndPrintMenusFollowWindow()
         {
-            MainForm form = Harness.Start();
-            Assert.IsFalse(On(form, "Edit") || On(form, "Print"));
+            Harness.Start();
+            MainModule.Instance.Settings.Set("ShowHomePage", false);
+            MainForm form = Harness.Start(false);
+            Assert.IsNull(HomeForm.Instance);
+            Assert.IsFalse(On(form, "Edit") || On(form, "Print"), "no child window at start");
             form.CreateStrategyCenter();
             Assert.IsTrue(On(form, "Edit", "Copy", "Print") && !On(form, "Cut"));
             Click(form, "mniCopy");
