@@ -121,7 +121,22 @@ namespace WealthLabPro
                 r.Item2.Sum(p => p.Profit).ToString("N2"), r.Item2.Count.ToString(), r.Item2.Count(p => p.Profit > 0).ToString() }));
         }
 
-        public int SaveWorkspaceItems(List<string> items) { return 1; }
-        public void LoadWorkspaceItems(List<string> items, int version) { }
+        /// <summary>Saves the data set and symbol ranked and the checked strategies.</summary>
+        public int SaveWorkspaceItems(List<string> items)
+        {
+            items.Add(DataSet != null ? DataSet.Name : "");
+            items.Add(Symbol);
+            items.AddRange(_strategies.CheckedItems.Cast<string>());
+            return 1;
+        }
+
+        public void LoadWorkspaceItems(List<string> items, int version)
+        {
+            DataSet = MainModule.Instance.DataSources.FindDataSource(items[0]);
+            Symbol = items[1];
+            foreach (string name in items.Skip(2))
+                _strategies.Items.Add(name, true);
+            FillStrategies();
+        }
     }
 }

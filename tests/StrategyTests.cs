@@ -124,13 +124,18 @@ namespace WealthLabPro.Tests
         {
             MainForm main = Harness.Start();
             ChartForm[] parts = SaveTwo(main);
+            parts[0].Activate();
+            Harness.Pump();
+            Slider(main, "Fast Period").Value = 0;
+            Harness.Call(main, "linkSaveParams_LinkClicked", main, null);
+            StringAssert.Contains("Parameters=2;20", File.ReadAllText(FileOf("Strategy 1")));
             ChartForm cf = New(main, "mniNewCombinationStrategy_Click");
             Assert.AreEqual("Combination Strategy", cf.CurrentTabName);
             CheckedListBox list = Harness.Get<CheckedListBox>(cf, "_combination");
             for (int i = 0; i < list.Items.Count; i++)
                 list.SetItemChecked(i, true);
             Harness.Click(main, "btnGo");
-            Assert.AreEqual(parts.Sum(p => p.WealthScript.Positions.Count), cf.WealthScript.Positions.Count);
+            Assert.AreEqual(parts.Sum(p => Harness.Get<double?>(p, "NetProfit").Value), Harness.Get<double?>(cf, "NetProfit").Value, 0.001);
         }
 
         [Test]
@@ -283,6 +288,16 @@ namespace WealthLabPro.Tests
             Assert.AreEqual(60, Harness.Get<BarDataRangeSelecter>(main, "dataRange").DataRange.RecentBars);
             Assert.AreEqual("", Harness.Get<ComboBox>(main, "cmbSymbol").Text);
             Assert.AreSame(Dow, sr.DataSet);
+
+            string workspace = Path.Combine(MainModule.Instance.DataPath, "Ranking.ws");
+            Harness.Call(main, "SaveWorkspace", workspace);
+            sr.Close();
+            Harness.Call(main, "LoadWorkspace", workspace);
+            sr = main.MdiChildren.OfType<StrategyRanking>().Single();
+            sr.BringToFront();
+            Harness.Pump();
+            Harness.Click(main, "btnGo");
+            CollectionAssert.AreEquivalent(new[] { "Strategy 1", "Strategy 2" }, sr.Rows.Select(r => r[1]));
         }
 
         [Test]

@@ -355,7 +355,7 @@ public class MovingAverageCrossover : WealthScript
         }
     }
 
-    /// <summary>Runs the strategies of the library named in the code, one a line, on the same bars.</summary>
+    /// <summary>Runs the strategies of the library named in the code, one a line, with their saved parameter values on the same bars.</summary>
     public class CombinationScript : WealthScript
     {
         private readonly List<WealthScript> _scripts = new List<WealthScript>();
@@ -366,8 +366,10 @@ public class MovingAverageCrossover : WealthScript
             {
                 Strategy s = library.Find(name);
                 WealthScript ws = s == null || s.StrategyType == StrategyType.ChartScript ? null : executor.Compile(s);
-                if (ws != null)
-                    _scripts.Add(ws);
+                if (ws == null)
+                    continue;
+                library.LoadStrategyParameters(s, ws);
+                _scripts.Add(ws);
             }
         }
 
