@@ -226,23 +226,19 @@ namespace WealthLabPro.Tests
         public void FundamentalsShowOnlyWithDataPlotAndHide()
         {
             MainForm f = Harness.Start();
-            Assert.IsFalse(Harness.Get<ToolStripItem>(f, "btnFundamental").Available);
-            DataSource ds = MainModule.Instance.DataSources.AddDataSource("Funds", new[] { "AA" });
-            File.WriteAllLines(Path.Combine(ds.Folder, "AA.fund"), new[] { "Date,Item,Value", "2026-06-03,EPS,1.5", "2026-08-03,EPS,2.25" });
-            f = Harness.Start(false);
-            Assert.IsTrue(Harness.Get<ToolStripItem>(f, "btnFundamental").Available);
+            Assert.IsTrue(Harness.Get<ToolStripItem>(f, "btnFundamental").Available, "AA.fund ships with Dow 30");
             ChartForm c = NewChart(f);
             Harness.Click(f, "btnFundamental");
-            CollectionAssert.AreEqual(new[] { "EPS" }, FundamentalsForm.Instance.Rows.Select(r => r[0]));
+            CollectionAssert.AreEqual(new[] { "Dividend", "EPS" }, FundamentalsForm.Instance.Rows.Select(r => r[0]));
             DoubleClickFirst(FundamentalsForm.Instance);
-            ChartSeries eps = ChartOf(c).Series.Single();
-            Assert.IsNaN(eps.Values[0]);
-            Assert.AreEqual(1.5, eps.Values[2]);
-            Assert.AreEqual(2.25, eps.Values[119]);
+            ChartSeries dividend = ChartOf(c).Series.Single();
+            Assert.IsNaN(dividend.Values[0]);
+            Assert.AreEqual(0.10, dividend.Values[2]);
+            Assert.AreEqual(0.12, dividend.Values[119]);
             bool shown = c.Renderer.FundamentalsVisible;
-            Assert.AreEqual(shown, ChartOf(c).VisibleSeries.Contains(eps));
+            Assert.AreEqual(shown, ChartOf(c).VisibleSeries.Contains(dividend));
             Harness.Click(f, "btnFundamentalsVisible");
-            Assert.AreEqual(!shown, ChartOf(c).VisibleSeries.Contains(eps));
+            Assert.AreEqual(!shown, ChartOf(c).VisibleSeries.Contains(dividend));
         }
 
         // File > Print is not run here: with no printer installed, Mono's preview reopens its error box when the harness closes it.

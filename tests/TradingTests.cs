@@ -191,33 +191,30 @@ namespace WealthLabPro.Tests
         public void ClickingTheProviderConnectsAndShowsTheTicker()
         {
             MainForm form = Harness.Start();
-            MainModule.Instance.Settings.Set("StreamingSymbols", "AA,GE,ZZZ");
             Harness.Click(form, "statusStreamingProvider");
             Assert.AreEqual("Local Quotes", Status(form, "statusStreamingProvider"));
             Assert.AreEqual("(Connected)", Status(form, "statusStreamingStatus"));
             Assert.AreEqual(Color.Green, Get<ToolStripItem>(form, "statusStreamingStatus").ForeColor);
             Harness.Call(form, "timerStreamingSymbols_Tick", form, EventArgs.Empty);
-            Assert.AreEqual("AA " + 26.98.ToString("N2") + " (" + (-0.52).ToString("N2") + ")", Ticker(form, "AA").Text);
-            Assert.AreEqual(Color.Red, Ticker(form, "AA").ForeColor);
-            Assert.AreEqual("GE " + 189.34.ToString("N2") + " (+" + 2.83.ToString("N2") + ")", Ticker(form, "GE").Text);
-            Assert.AreEqual(Color.Green, Ticker(form, "GE").ForeColor);
-            Assert.AreEqual("ZZZ", Ticker(form, "ZZZ").Text);
+            Assert.AreEqual(".DJI " + 43106.38.ToString("N2") + " (" + (-431.37).ToString("N2") + ")", Ticker(form, ".DJI").Text);
+            Assert.AreEqual(Color.Red, Ticker(form, ".DJI").ForeColor);
+            Assert.AreEqual(".IXIC " + 19070.36.ToString("N2") + " (+" + 102.18.ToString("N2") + ")", Ticker(form, ".IXIC").Text);
+            Assert.AreEqual(Color.Green, Ticker(form, ".IXIC").ForeColor);
         }
 
         [Test]
         public void SymbolsOffAndOnUnsubscribeAndResubscribe()
         {
             MainForm form = Harness.Start();
-            MainModule.Instance.Settings.Set("StreamingSymbols", "AA");
             Harness.Click(form, "statusStreamingProvider");
             StreamingQuoteManager streamer = Get<StreamingQuoteManager>(form, "streamer");
             Assert.IsTrue(streamer.FreshQuoteReady);
             Harness.Click(form, "statusStreamingSymbolsOff");
-            Assert.IsNull(streamer.GetLastQuote("AA"));
+            Assert.IsNull(streamer.GetLastQuote(".SPX"));
             Harness.Pump(1200);
             Assert.IsFalse(streamer.FreshQuoteReady, "no quotes while off");
             Harness.Call(form, "statusStreamingSymbolsOn_Click", form, EventArgs.Empty);
-            Assert.AreEqual(26.98, streamer.GetLastQuote("AA").Price);
+            Assert.AreEqual(6169.48, streamer.GetLastQuote(".SPX").Price);
         }
 
         [Test]

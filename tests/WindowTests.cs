@@ -117,13 +117,13 @@ namespace WealthLabPro.Tests
                 boxes[1].Text = "aa, ibm";
             });
             Click(form, "mniNewDataSet");
-            TreeNode node = Get<DataSourceTreeView>(form, "treeDataSources").Nodes[1];
+            TreeNode node = Get<DataSourceTreeView>(form, "treeDataSources").Nodes[2];
             Assert.AreEqual("Mine", node.Text);
             CollectionAssert.AreEqual(new[] { "AA", "IBM" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Throws<ArgumentException>(() => MainModule.Instance.DataSources.AddDataSource("Mine", new string[0]));
             Click(form, "mniNewDataSet");
             StringAssert.Contains("is not a valid file name", LastDialog);
-            Assert.AreEqual(2, MainModule.Instance.DataSources.DataSources.Count);
+            Assert.AreEqual(3, MainModule.Instance.DataSources.DataSources.Count);
         }
 
         [Test]
