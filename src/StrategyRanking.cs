@@ -66,9 +66,11 @@ namespace WealthLabPro
         private void FillStrategies()
         {
             List<string> checkedNames = _strategies.CheckedItems.Cast<string>().ToList();
+            _strategies.BeginUpdate();
             _strategies.Items.Clear();
             foreach (Strategy s in MainModule.Instance.Strategies.Strategies.OrderBy(s => s.Name))
                 _strategies.Items.Add(s.Name, checkedNames.Contains(s.Name));
+            _strategies.EndUpdate();
         }
 
         protected override void OnLoad(EventArgs e)
