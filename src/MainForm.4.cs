@@ -795,8 +795,10 @@ namespace WealthLabPro
 
     private void mniPreferences_Click(object sender, EventArgs e)
     {
-      PreferencesForm ifrm = new PreferencesForm();
-      ifrm.ShowDialog();
+      using (PreferencesForm ifrm = new PreferencesForm())
+      {
+        ifrm.ShowDialog();
+      }
     }
 
     private void btnSaveAs_Click(object sender, EventArgs e)

@@ -962,16 +962,16 @@ namespace WealthLabPro
 
 				// Query the provider for the extendedOrderType - may support Fractional shares (decimal quantities)
 				string orderType = cmbTradeOrder.Text;
-				// Order types that allow decimals let the price box take decimal input; otherwise
+				// Order types that allow decimals let the quantity box take decimal input; otherwise
 				// whole numbers only.
 				if (provider.AllowDecimalsForExtendedOrderType(orderType))
-					numTradePrice.InputType = CtrlLib.NumEdit.NumEditType.Decimal;
+					numTradeQty.InputType = CtrlLib.NumEdit.NumEditType.Decimal;
 				else
 				{
-					numTradePrice.InputType= CtrlLib.NumEdit.NumEditType.Number;
+					numTradeQty.InputType= CtrlLib.NumEdit.NumEditType.Number;
 					// If the Control had a decimal value, then round it off before show it
-					if (numTradePrice.Value != (decimal)(int)numTradePrice.Value)
-						numTradePrice.Text = ((int)numTradePrice.Value).ToString();
+					if (numTradeQty.Value != (decimal)(int)numTradeQty.Value)
+						numTradeQty.Text = ((int)numTradeQty.Value).ToString();
 				}				
 			}
 

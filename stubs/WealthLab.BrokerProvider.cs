@@ -15,7 +15,6 @@ namespace WealthLab
         private readonly DataSourceManager _data;
         private readonly Dictionary<string, string[]> _orderTypes = new Dictionary<string, string[]>();
         private readonly Dictionary<string, string[]> _tifs = new Dictionary<string, string[]>();
-        private string[] _wholePrice = new string[0];
 
         public BrokerProvider(DataSourceManager data)
         {
@@ -39,9 +38,6 @@ namespace WealthLab
                         break;
                     case "TIF":
                         _tifs[f[1] + ";" + f[2]] = List(f[3]);
-                        break;
-                    case "WholePrice":
-                        _wholePrice = List(f[1]);
                         break;
                 }
             }
@@ -84,9 +80,10 @@ namespace WealthLab
             return OrderTypes(route).Except(Enum.GetNames(typeof(OrderType))).ToList();
         }
 
+        /// <summary>Orders carry whole shares: no order type takes a fractional quantity.</summary>
         public bool AllowDecimalsForExtendedOrderType(string orderType)
         {
-            return !_wholePrice.Contains(orderType);
+            return false;
         }
 
         public Quote GetQuote(string symbol)

@@ -69,6 +69,10 @@ namespace WealthLabPro.Tests
             order.SelectedItem = "Limit";
             CollectionAssert.AreEqual(new[] { "Day", "GTC" }, tif.Items);
             Assert.IsFalse(place.Enabled, "a limit order needs a price");
+            Get<TextBox>(form, "numTradePrice").Text = "27.5";
+            order.SelectedItem = "Stop";
+            Assert.AreEqual("27.5", Get<TextBox>(form, "numTradePrice").Text, "the order type keeps the price's cents");
+            order.SelectedItem = "Limit";
             Get<TextBox>(form, "numTradePrice").Text = "27";
             Assert.IsTrue(place.Enabled);
 
