@@ -139,7 +139,7 @@ namespace WealthLabPro
                 mniFidelityCom = Mi("&Brokerage Web Site", mniFidelityCom_Click),
                 mniWealthLabCom = Mi("&Back-Testing Web Site", mniWealthLabCom_Click),
                 sepHelp2 = Sep(),
-                mniSoftwareUpgrade = Mi("Check for Software &Upgrade", nmiSoftwareUpgradeToolStripMenuItem_Click),
+                mniSoftwareUpgrade = Mi("Check for Software &Upgrade", mniSoftwareUpgrade_Click),
                 sepUpgrade = Sep(),
                 mniAbout = Mi("&About", mniAbout_Click));
             mniDelete.ShortcutKeyDisplayString = "Del";
@@ -155,7 +155,7 @@ namespace WealthLabPro
             // Chart toolbar. Tag "*": always shown, "CS": charts and strategies, "S": strategies;
             // the style buttons get a ChartStyle Tag in MainForm_Load.
             toolbar = Bar(DockStyle.Top,
-                toolStripDropDownButton1 = Drop(Item(new ToolStripDropDownButton(), "New", "*"),
+                dropdownNew = Drop(Item(new ToolStripDropDownButton(), "New", "*"),
                     mniNewChartDD = Mi("&Chart", mniNewChart_Click),
                     mniNewQuoteDD = Mi("&Quotes Window", mniNewQuote_Click),
                     sepNew = Sep(),
@@ -241,7 +241,7 @@ namespace WealthLabPro
             status.Items.AddRange(new ToolStripItem[] {
                 statusMessage = Sl("", statusMessage_Click),
                 stlblHolder = Sl(""),
-                statusSofwareDownload = Sl("Downloading upgrade..."),
+                statusSoftwareDownload = Sl("Downloading upgrade..."),
                 statusDownloadProgressBar = new ToolStripProgressBar(),
                 statusOrders = Sl("Orders: 0", statusOrders_Click),
                 statusActive = Sl("Active Orders: 0"),
@@ -250,7 +250,7 @@ namespace WealthLabPro
                 statusStreamingSymbolsOff = Sl("Symbols Off", statusStreamingSymbolsOff_Click),
                 statusStreamingSymbolsOn = Sl("Symbols On", statusStreamingSymbolsOn_Click) });
             stlblHolder.Spring = true;
-            statusSofwareDownload.Visible = statusDownloadProgressBar.Visible = false;
+            statusSoftwareDownload.Visible = statusDownloadProgressBar.Visible = false;
             statusStreamingSymbolsOn.Visible = statusStreamingSymbolsOff.Visible = false;
 
             // Data panel: data sets strip, then the tree over the settings.
@@ -326,7 +326,7 @@ namespace WealthLabPro
                 lblTradeAcct = Lbl("Account", 6, 3, 90),
                 cmbAccount = Cmb(6, 90, cmbAccount_SelectedIndexChanged),
                 lblAcctType = Lbl("Type", 102, 3, 110),
-                accountTypeSelector1 = Ctl(new AccountTypeSelector(), null, 102, 19, 110, 22),
+                accountTypeSelector = Ctl(new AccountTypeSelector(), null, 102, 19, 110, 22),
                 lblTradeSymbol = Lbl("Symbol", 218, 3, 70),
                 txtTradeSymbol = Ctl(new TextBox(), null, 218, 19, 70, 21),
                 lblTradeAction = Lbl("Action", 294, 3, 70),

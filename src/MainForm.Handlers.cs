@@ -48,7 +48,7 @@ namespace WealthLabPro
 
         private void cmbAccount_SelectedIndexChanged(object sender, EventArgs e)
         {
-            accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
+            accountTypeSelector.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
             enablePlaceButtons(sender, e);
         }
 

@@ -273,7 +273,7 @@ namespace WealthLabPro
 
             // IgnoreCalls stops the selector from reacting while the account and route lists are
             // refilled. It is cleared again once a broker's routes are loaded.
-            accountTypeSelector1.IgnoreCalls = true;
+            accountTypeSelector.IgnoreCalls = true;
             cmbAccount.Items.Clear();
             foreach (string acctNumber in MainModule.Instance.AccountNumbers)
             {
@@ -293,8 +293,8 @@ namespace WealthLabPro
                 // Routes come in the broker's order, and the first one is preselected.
                 if (cmbTradeRoute.Items.Count > 0) cmbTradeRoute.SelectedIndex = 0;
 
-                accountTypeSelector1.IgnoreCalls = false;
-                accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
+                accountTypeSelector.IgnoreCalls = false;
+                accountTypeSelector.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
             }
 
             OrdersUpdated();

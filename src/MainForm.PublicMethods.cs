@@ -166,13 +166,13 @@ namespace WealthLabPro
 
         public void ShowLoggedInState(bool loggedIn)
         {
-            ShowLoggedInStateCallback d = new ShowLoggedInStateCallback(ShowLoggedInStateTreadSafe);
+            ShowLoggedInStateCallback d = new ShowLoggedInStateCallback(ShowLoggedInStateThreadSafe);
             // Invoke blocks the calling thread until the UI thread has applied the state; calling
             // this before the window handle exists throws.
             this.Invoke(d, new object[] { loggedIn });
         }
 
-        public void ShowLoggedInStateTreadSafe(bool loggedIn)
+        public void ShowLoggedInStateThreadSafe(bool loggedIn)
         {
             btnLogin.Checked = loggedIn;
             if (loggedIn)

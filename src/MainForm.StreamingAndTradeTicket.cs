@@ -580,7 +580,7 @@ namespace WealthLabPro
 		{
 			// One-shot timer: it disables itself at once so the tree is reset only once per start.
 			timerResetTree.Enabled = false;
-			_resetingTree = true;
+			_resettingTree = true;
 			try
 			{
 				// Suppression is set while selecting the node, so the tree's selection handlers
@@ -589,7 +589,7 @@ namespace WealthLabPro
 			}
 			finally
 			{
-				_resetingTree = false;
+				_resettingTree = false;
 			}
 		}
 
@@ -629,11 +629,11 @@ namespace WealthLabPro
 			}
 		}
 
-		private void nmiSoftwareUpgradeToolStripMenuItem_Click(object sender, EventArgs e)
+		private void mniSoftwareUpgrade_Click(object sender, EventArgs e)
 		{
 			// The download label being visible means a download is running, so no second upgrade
 			// check is started.
-			if (statusSofwareDownload.Visible)
+			if (statusSoftwareDownload.Visible)
 			{
 				MessageBox.Show(this, "A software upgrade download is in progress.", Application.ProductName);
 			}
@@ -650,13 +650,13 @@ namespace WealthLabPro
 
 		private void auth_OnInstallerDownloadComplete(object sender, AsyncCompletedEventArgs e)
 		{
-			statusSofwareDownload.Visible = false;
+			statusSoftwareDownload.Visible = false;
             statusDownloadProgressBar.Visible = false;
 		}
 
 		private void auth_OnInstallerDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
-			statusSofwareDownload.Visible = true;
+			statusSoftwareDownload.Visible = true;
             statusDownloadProgressBar.Visible = true;
 			// The progress percentage is 0 to 100, which fits the progress bar's default range.
 			statusDownloadProgressBar.ProgressBar.Value = e.ProgressPercentage;
@@ -907,7 +907,7 @@ namespace WealthLabPro
 
 				// Only a change of action updates the account trade type; a change of route does
 				// not.
-				accountTypeSelector1.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
+				accountTypeSelector.InitAccountTradeType(cmbAccount.Text, cmbTradeAction.Text);
 			}
 
 			enablePlaceButtons(this, e);

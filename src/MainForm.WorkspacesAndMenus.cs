@@ -68,7 +68,7 @@ namespace WealthLabPro
     {
       // Ignores selections raised while the tree is being reset, so they do not trigger a chart
       // reload.
-      if (_resetingTree)
+      if (_resettingTree)
         return;
 
       btnGo.Enabled = true;
@@ -980,7 +980,7 @@ namespace WealthLabPro
       if (MainModule.Instance.BrokerProvider != null)
         ta.AlertDate = MainModule.Instance.BrokerProvider.ConvertToMarketTimeZone(ta.Symbol, ta.AlertDate);
 
-      ta.AccountTradeType = accountTypeSelector1.Text;
+      ta.AccountTradeType = accountTypeSelector.Text;
 
       return ta;
     }

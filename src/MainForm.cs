@@ -32,7 +32,7 @@ namespace WealthLabPro
         private bool _isFirstMainForm = false;
         private bool _streamingConnected = false;
         private ChartForm _resetChartForm;
-        private bool _resetingTree = false;
+        private bool _resettingTree = false;
         private List<string> _streamingSymbols = new List<string>();
         private bool _foundDragDropFundamentals = false;
         private PageSettings _pageSettings = new PageSettings();
@@ -122,7 +122,7 @@ namespace WealthLabPro
         private ToolStripMenuItem mniViewDrawingBar;
         private ToolStripMenuItem mniNavIcons;
         private ToolStripButton btnHome;
-        private ToolStripDropDownButton toolStripDropDownButton1;
+        private ToolStripDropDownButton dropdownNew;
         private ToolStripMenuItem mniNewChartDD;
         private ToolStripMenuItem mniNewQuoteDD;
         private ToolStripSeparator sepSave;
@@ -232,7 +232,7 @@ namespace WealthLabPro
         private ToolStripMenuItem mniSoftwareUpgrade;
         private ToolStripSeparator sepUpgrade;
         private ToolStripProgressBar statusDownloadProgressBar;
-        private ToolStripStatusLabel statusSofwareDownload;
+        private ToolStripStatusLabel statusSoftwareDownload;
         private ToolStripMenuItem mniPrint;
         private Panel pnlTrade;
         private Button btnCloseTradeTicket;
@@ -273,7 +273,7 @@ namespace WealthLabPro
         private System.Windows.Forms.Timer timerFi;
         private ToolStripMenuItem mniIndexManager;
         private Label lblAcctType;
-        private AccountTypeSelector accountTypeSelector1;
+        private AccountTypeSelector accountTypeSelector;
         private ToolStripButton btnDataWindow;
         private ToolStripMenuItem mniDataWindow;
         private SplitContainer splitContainerDataPane;

@@ -156,7 +156,7 @@ namespace WealthLabPro.Tests
         {
             MainForm form = Harness.Start();
             Harness.Click(form, "btnLogin");
-            AccountTypeSelector selector = Get<AccountTypeSelector>(form, "accountTypeSelector1");
+            AccountTypeSelector selector = Get<AccountTypeSelector>(form, "accountTypeSelector");
             Assert.AreEqual("Cash", selector.Text);
             FillTicket(form, "Short", "GE", "10");
             Assert.AreEqual("Short", selector.Text);
