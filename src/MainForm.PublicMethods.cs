@@ -220,7 +220,7 @@ namespace WealthLabPro
                     if (cmbAccount.SelectedIndex == -1 && cmbAccount.Items.Count > 0)
                         cmbAccount.SelectedIndex = 0;
 
-                    String str = cmbTradeRoute.Text;
+                    String preferredRoute = cmbTradeRoute.Text;
                     cmbTradeRoute.Items.Clear();
                     IList<String> routes = MainModule.Instance.BrokerProvider.Routes;
 
@@ -229,7 +229,7 @@ namespace WealthLabPro
 
                     // The trade route keeps its previous choice when still available and otherwise
                     // falls back to the first route.
-                    cmbTradeRoute.SelectedIndex = cmbTradeRoute.Items.IndexOf(str);
+                    cmbTradeRoute.SelectedIndex = cmbTradeRoute.Items.IndexOf(preferredRoute);
                     if (cmbTradeRoute.SelectedIndex == -1 && cmbTradeRoute.Items.Count > 0)
                         cmbTradeRoute.SelectedIndex = 0;
                 }
@@ -333,11 +333,11 @@ namespace WealthLabPro
 
         public void ItemChanged(QuotesForm item)
         {
-            foreach (ToolStripItem item2 in dropdownQuotes.DropDownItems)
+            foreach (ToolStripItem entry in dropdownQuotes.DropDownItems)
             {
-                if (item2.Tag == item)
+                if (entry.Tag == item)
                 {
-                    item2.Text = item.Text;
+                    entry.Text = item.Text;
                     break;
                 }
             }
@@ -345,11 +345,11 @@ namespace WealthLabPro
 
         public void ItemRemoved(QuotesForm item)
         {
-            foreach (ToolStripItem item2 in dropdownQuotes.DropDownItems)
+            foreach (ToolStripItem entry in dropdownQuotes.DropDownItems)
             {
-                if (item2.Tag == item)
+                if (entry.Tag == item)
                 {
-                    dropdownQuotes.DropDownItems.Remove(item2);
+                    dropdownQuotes.DropDownItems.Remove(entry);
                     break;
                 }
             }
@@ -382,11 +382,11 @@ namespace WealthLabPro
 
         public void ItemChanged(ChartForm item)
         {
-            foreach (ToolStripItem item2 in dropdownCharts.DropDownItems)
+            foreach (ToolStripItem entry in dropdownCharts.DropDownItems)
             {
-                if (item2.Tag == item)
+                if (entry.Tag == item)
                 {
-                    item2.Text = item.Text;
+                    entry.Text = item.Text;
                     break;
                 }
             }
@@ -394,11 +394,11 @@ namespace WealthLabPro
 
         public void ItemRemoved(ChartForm item)
         {
-            foreach (ToolStripItem item2 in dropdownCharts.DropDownItems)
+            foreach (ToolStripItem entry in dropdownCharts.DropDownItems)
             {
-                if (item2.Tag == item)
+                if (entry.Tag == item)
                 {
-                    dropdownCharts.DropDownItems.Remove(item2);
+                    dropdownCharts.DropDownItems.Remove(entry);
                     break;
                 }
             }
@@ -437,10 +437,10 @@ namespace WealthLabPro
 
                 foreach (String s in symbols)
                 {
-                    ToolStripStatusLabel item2 = new ToolStripStatusLabel(s);
-                    item2.BorderSides = ToolStripStatusLabelBorderSides.Right;
-                    status.Items.Add(item2);
-                    item2.Tag = s;
+                    ToolStripStatusLabel label = new ToolStripStatusLabel(s);
+                    label.BorderSides = ToolStripStatusLabelBorderSides.Right;
+                    status.Items.Add(label);
+                    label.Tag = s;
                 }
         
                 // Connection status and provider are set again before subscribing, so new

@@ -178,7 +178,7 @@ namespace WealthLabPro
 				// Split on an empty or blank string still yields one blank entry, so an empty list
 				// is replaced with no symbols at all.
 				if (symbolList.Trim() == "")
-					symbols = new string[0] {};
+					symbols = new string[0];
 				UpdateStreamingSymbols(symbols);
 			}
 
@@ -536,9 +536,9 @@ namespace WealthLabPro
 			}
 			else
 			{
-				SymbolManagerForm tipsForm = new SymbolManagerForm();
-				tipsForm.MdiParent = this;
-				tipsForm.Show();
+				SymbolManagerForm symbolManager = new SymbolManagerForm();
+				symbolManager.MdiParent = this;
+				symbolManager.Show();
 			}
 		}
 

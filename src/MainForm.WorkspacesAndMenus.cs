@@ -827,8 +827,8 @@ namespace WealthLabPro
 
     private void MainForm_KeyDown(object sender, KeyEventArgs e)
     {
-      // Key value 27 is Escape, which is forwarded to the active chart.
-      if (e.KeyValue == 27) // ESCAPE
+      // Escape is forwarded to the active chart.
+      if (e.KeyCode == Keys.Escape)
       {
         ChartForm chartFrm = ActiveChartWindow;
         if (chartFrm != null)

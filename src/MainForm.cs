@@ -792,8 +792,7 @@ namespace WealthLabPro
 
         public static MainForm LastActivated
         {
-            // This returns the static last-activated instance. It is only read here, so it stays
-            // null until some other code assigns it.
+            // The main window that loaded or was activated last.
             get { return MainForm._lastActivated; }
         }
     }
