@@ -328,10 +328,8 @@ namespace WealthLabPro
       if (dlgOpenWorkspace.ShowDialog() == DialogResult.Cancel)
         return;
 
-      // this is needed sometimes to remove any lock on the file about to be loaded
       string fn = dlgOpenWorkspace.FileName;
-      // A forced collection is run before reading, as the existing note says, in case a lock on
-      // the file is still held.
+      // A forced collection is run before reading, in case a lock on the file is still held.
       GC.Collect();
       LoadWorkspace(fn);
     }
